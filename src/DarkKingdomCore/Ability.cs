@@ -1,0 +1,59 @@
+using System;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+namespace DarkKingdomCore
+{
+    public class Ability
+    {
+		public Ability() { }
+
+		/// <summary>
+		/// An empty condition counts as completed at once.
+		/// </summary>
+		public Ability(string nme, int nm, string con, int cn, EffectType t, bool h)
+		{
+			name = nme;
+			value = nm;
+			typ = t;
+			condition = con;
+			condnum = cn;
+			hidden = h;
+			condCompleted = condition == "";
+			used = false;
+			longTime =  Array.IndexOf(MyGame.longTimeConds, condition) > -1;
+		}
+
+		[JsonPropertyName("name")]
+		public string name = "";
+
+		[JsonPropertyName("value")]
+		public int value;
+
+		[JsonPropertyName("when")]
+		public string condition = "";
+
+		[JsonPropertyName("whenValue")]
+		public int condnum;
+
+		/// <summary>
+		/// These runtime fields are not read from JSON. Abilities built through the parameterless
+		/// constructor start with condCompleted and longTime false, whatever their condition.
+		/// </summary>
+		[JsonIgnore]
+		public bool condCompleted;
+
+		[JsonIgnore]
+		public EffectType typ;
+
+		[JsonPropertyName("hidden")]
+		public bool hidden;
+
+		[JsonIgnore]
+		public bool used;
+
+		[JsonIgnore]
+		public bool longTime;
+
+	}
+}

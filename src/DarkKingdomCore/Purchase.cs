@@ -1,0 +1,16 @@
+using MonoInterface;
+
+namespace DarkKingdomCore
+{
+    internal class Purchase
+    {
+        public string name;
+        public int crystals;
+        public Appearance uIcon;
+
+        /// <summary>
+        /// Plain holder; the constructor only copies its three arguments.
+        /// </summary>
+        public Purchase(string nam, Appearance ui, int crst) { name = nam; uIcon = ui; crystals = crst; }
+    }
+}
