@@ -64,7 +64,7 @@ namespace DarkKingdomCore
         /// Speed, image and gravity step depend on the ammo type; step defaults to 0.1, Bullet
         /// flies straight with 0, and None leaves vx at 0.
         /// </summary>
-        public Ammo(int pl, AmmoType t, float xx, float yy, Unit own, Unit trg, float d, bool ia, bool ag, float ltime, bool exp = false)
+        public Ammo(int pl, AmmoType t, float xx, float yy, Unit own, Unit trg, float d, bool ia, bool ag, float ltime = 7200, bool exp = false)
 		{
 
             float step = 0.1f;

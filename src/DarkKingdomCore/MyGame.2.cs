@@ -829,7 +829,7 @@ namespace DarkKingdomCore
             unitsPreGame.Clear();
             spellsPreGame.Clear();
             // Выбор рассы и типа сражения
-            gType = modeSwitcherFrmBattle.Current == 0 ? (GameType)rnd.Next(1, 6) : (GameType)modeSwitcherFrmBattle.Current;
+            gType = modeSwitcherFrmBattle.Current == 0 ? (GameType)rnd.Next(1, 5) : (GameType)modeSwitcherFrmBattle.Current;
             // Index 0 of the race lists is treated as "Random" and skipped when picking.
             plrs[0].race = races1[races1SwitcherFrmBattle.Current] == "Random" ? RaceManager.Instance.All[races1[rnd.Next(1, races1.Count)]].name : races1[races1SwitcherFrmBattle.Current];
             plrs[1].race = races2[races2SwitcherFrmBattle.Current] == "Random" ? RaceManager.Instance.All[races2[rnd.Next(1, races2.Count)]].name : races2[races2SwitcherFrmBattle.Current];
@@ -921,7 +921,7 @@ namespace DarkKingdomCore
             cUnitsPreGame.Visible = true;
             frmPreGame.Show(mainAnimator);
             // The units tab is opened programmatically so the pre-game screen starts there.
-            btnUnitsPreGame.Click();
+            btnUnitsPreGame.Click(0, 0, false);
             SetPreGameLists();
         }
     }

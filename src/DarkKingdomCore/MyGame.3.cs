@@ -624,7 +624,7 @@ namespace DarkKingdomCore
       graphics.ApplyChanges();
     }
 
-    public void ShowInfoPar(string txt, Color clr, float x, float y, bool harm, bool big = false)
+    public void ShowInfoPar(string txt, Color clr, float x, float y, bool harm = true, bool big = false)
     {
       if (!harm)
       {

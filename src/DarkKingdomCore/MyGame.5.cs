@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using MonoInterface;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Input;
-using PelviVio;
 
 namespace DarkKingdomCore
 {

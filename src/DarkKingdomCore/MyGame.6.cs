@@ -9,65 +9,8 @@ namespace DarkKingdomCore
     public partial class MyGame
     {
         public event OnExitEventHandler? OnExit;
-        public GraphicsDeviceManager graphics { get; set; }
-        Theme? defaultTheme, backTheme;
-
-        public List<(int fontSize, SpriteFont spriteFont)> Fonts;
-
-        Animator? mainAnimator;
-
-        public Window? MainContainer;
-        Frame? frmMainMenu, frmBattleMenu, frmRightMenu, frmDialog, frmResources, frmBattle, frmUnits, frmProduction;
         Frame? frmSettings { get; set; }
-        public Localization localize;
         Switcher? resSwitcherFrmSettings { get; set; }
-
-        Grid cUnitsPreGame, cSpellsPreGame, cBuildingsPreGame, cSelectedPreGame;
-
-        public int curProfile;
-
-        //Pregame
-        static Color goodAbilClr;
-        Unit selU;
-
-        public static int hor;
-        bool updateSpells;
-        public static GameState gState;
-        List<Ammo> ammos;
-        public Dictionary<string, Spell> spells;
-        public int us2;
-        public List<string> startBuildingsList;
-        string? spellName;
-        List<Unit> bornList = new List<Unit>();
-        List<string> unlockedUnits;
-        List<string> AllUntsList;
-        Dictionary<string, Purchase> purchases;
-
-        List<string> preGameUnits;
-        List<string> preGameSpells;
-        List<string> preGameBonus;
-        int preGameSlotCnt;
-        List<string> unitsPreGame, spellsPreGame;
-
-        //Resources
-        public bool inSpellMode { get; set; }
-
-        double scaleX;
-        double scaleY;
-
-        public bool Pause { get; set; }
-        Button[] btnsProduction;
-
-        static Color badAbilClr;
-        public static Random rnd;
-
-        public static int gameWidth, gameHeight;
-        public static Dictionary<string, UnitParameters> unitPrms;
-
-        public static Dictionary<string, Sprite> sprites;
-
-        public static Player[] plrs;
-        public static List<Unit> units;
 
         #region Purchances
 

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using MonoInterface;
-using MonoInterface.Apm;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,7 +37,7 @@ namespace DarkKingdomCore
         /// <summary>
         /// Ability's constructor sets longTime when its condition is one of these names.
         /// </summary>
-        public static string[] longTimeConds = { "Tier", "Machine army" };
+        public static string[] longTimeConds = { "Tier", "Machine_army" };
 
         public void backPreGame_Clicked(Button btn, bool isTouch)
         {
@@ -199,7 +198,7 @@ namespace DarkKingdomCore
                     else if (a.name == "Takeoff")
                     {
                         // Only grounded units take off, but the ability is spent either way.
-                        if (u.parameters.moveType == UnitMoveType.GroundedMT) { u.takedOff = true; }
+                        if (u.parameters.moveType == UnitMoveType.GroundMT) { u.takedOff = true; }
                         u.abils["Takeoff"].used = true;
                     }
                     else if (a.name == "Landing")
@@ -359,7 +358,7 @@ namespace DarkKingdomCore
                         foreach (Unit b in units)
                         {
                             // Lifts only enemy ground units that are near u and are not buildings.
-                            if ((b.owner != u.owner) && u.Near(b) && b.parameters.moveType == UnitMoveType.GroundedMT && !b.parameters.isBuilding)
+                            if ((b.owner != u.owner) && u.Near(b) && b.parameters.moveType == UnitMoveType.GroundMT && !b.parameters.isBuilding)
                             {
                                 b.takedOff = true;
                             }

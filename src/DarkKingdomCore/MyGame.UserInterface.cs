@@ -1,7 +1,6 @@
 namespace DarkKingdomCore
 {
     using DarkKingdomCommon;
-    using DarkKingdomDataInfo;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Input;

@@ -513,7 +513,7 @@ namespace DarkKingdomCore
         /// <param name="u"></param>
         /// <param name="val"></param>
         /// <param name="ignorearmor"></param>
-        public void Harm(Unit u, float val, bool ignorearmor, EffectType dt)
+        public void Harm(Unit u, float val, bool ignorearmor, EffectType dt = EffectType.Normal)
         {
             if (!u.AbsContains("Invulnerable"))
             {

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using DarkKingdom.Gamelib;
 
 namespace MonoInterface
 {
@@ -22,9 +21,9 @@ namespace MonoInterface
 			// Both overloads need a non-null sprite; the default struct has none and throws here.
 			sprite.Draw(img, x, y, sb, effect, alpha);
 		}
-		public void Draw(SpriteBatch sb, int x, int y, int w, int h, SpriteEffects effect = SpriteEffects.None, float alpha = 1)
+		public void Draw(SpriteBatch sb, int x, int y, int w, int h, SpriteEffects effect = SpriteEffects.None, float parentAlpha = 1)
 		{
-			sprite.Draw(img, x, y, w, h, sb, effect, alpha);
+			sprite.Draw(img, x, y, w, h, sb, effect, parentAlpha);
 		}
 	}
 }

@@ -27,7 +27,7 @@ namespace MonoInterface
         /// Alignment keeps its zero default, so the bar sits at the parent's top-left plus its
         /// offset.
         /// </summary>
-        public Progress(double curValue, double maxValue, int x, int y, int w, int h, double step, bool visible = true)
+        public Progress(double curValue, double maxValue, int x, int y, int w, int h, double step = 0, bool visible = true)
         {
             X = x;
             Y = y;

@@ -1,4 +1,3 @@
-using DarkKingdom.Gamelib;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Generic;

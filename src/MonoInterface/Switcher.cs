@@ -1,10 +1,7 @@
-using DarkKingdom.Gamelib;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using MonoInterface.Animations;
 using MonoInterface.Containers;
-using MonoInterface.Elements;
 using MonoInterface.Themes;
 
 namespace MonoInterface

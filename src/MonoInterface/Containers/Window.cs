@@ -1,9 +1,6 @@
-using DarkKingdom.Gamelib;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using MonoInterface.Animations;
-using MonoInterface.Elements;
 using MonoInterface.Themes;
 
 namespace MonoInterface.Containers

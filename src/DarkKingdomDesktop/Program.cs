@@ -1,0 +1,11 @@
+namespace DarkKingdomDesktop
+{
+    public static class Program
+    {
+        static void Main()
+        {
+            using var game = new DesktopGame();
+            game.Run();
+        }
+    }
+}
