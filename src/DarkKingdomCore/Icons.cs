@@ -8,10 +8,10 @@ namespace DarkKingdomCommon
     /// <summary>
     /// Frames of the "medium_icons" sheet.
     /// </summary>
-    public enum MediumIcons { PauseBtn = 0, ExitBtn = 4 }
+    public enum MediumIcons { PauseBtn = 0, ExitBtn = 4, SettingsBtn = 5 }
 
     /// <summary>
     /// Frames of the "big_icons" sheet.
     /// </summary>
-    public enum BigIcons { BattleBtn = 0 }
+    public enum BigIcons { BattleBtn = 0, ProfileBtn = 1 }
 }

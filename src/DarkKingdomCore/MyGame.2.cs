@@ -880,7 +880,7 @@ namespace DarkKingdomCore
                 cUnitsPreGame.AddChild<Button>(new Button(
                     new System.Action<Button, bool>(this.btnUnitPreGame_Clicked),
                     new System.Action<Button, bool>(this.btnUnitPreGame_Focused),
-                    5, 5, 45, 45))
+                    5, 5, 45, 45, 0f, 0f))
                     .AddChild<Picture>(new(unitPrms[u].iconApp, 0, 0, 45, 45));
             }
             cUnitsPreGame.ApplyTheme(defaultTheme); // Применяем тему к кнопкам
@@ -890,7 +890,7 @@ namespace DarkKingdomCore
                 cSpellsPreGame.AddChild<Button>(new Button(
                     new System.Action<Button, bool>(this.btnSpellsPreGame_Clicked),
                     new System.Action<Button, bool>(this.btnSpellsPreGame_Focused),
-                    5, 5, 45, 45))
+                    5, 5, 45, 45, 0f, 0f))
                     .AddChild<Picture>(new(new(sprites["spells_icons"], spells[s].Img), 0, 0, 45, 45));
             }
             cSpellsPreGame.ApplyTheme(defaultTheme); // Применяем тему к кнопкам
@@ -900,7 +900,7 @@ namespace DarkKingdomCore
                 cBuildingsPreGame.AddChild<Button>(new Button(
                     new System.Action<Button, bool>(this.btnBuildingPreGame_Clicked),
                     new System.Action<Button, bool>(this.btnBuildingPreGame_Focused),
-                    5, 5, 45, 45))
+                    5, 5, 45, 45, 0f, 0f))
                     .AddChild<Picture>(new(unitPrms[b].iconApp, 0, 0, 45, 45));
             }
             cBuildingsPreGame.ApplyTheme(defaultTheme); // Применяем тему к кнопкам

@@ -404,6 +404,7 @@ namespace DarkKingdomCore
             if (updateSpells)
             {
                 SetSpells();
+                updateSpells = false;
             }
             // The sign of snS decides the battle in these modes. A defence battle is won as soon
             // as snS turns positive, and an offence battle is lost as soon as it turns negative.

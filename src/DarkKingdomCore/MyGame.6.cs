@@ -658,9 +658,10 @@ namespace DarkKingdomCore
             // Cost is deducted from player 0 only, so spells are assumed to be cast by the local
             // player.
             plrs[0].Resources = plrs[0].Resources - spells[name].Cost;
-            // The recharge slot is located by the spell's position in spllsList. The name must be
-            // in that list, or IndexOf returns -1 and the indexer fails.
-            plrs[0].spellsRchrg[plrs[0].spllsList.IndexOf(name)] = spells[name].Cost.Time;
+            // The recharge slot is located by the spell's position in spllsList. A Jackpot that
+            // rolled itself out of the list has no slot left to recharge.
+            if (plrs[0].spllsList.Contains(name))
+                plrs[0].spellsRchrg[plrs[0].spllsList.IndexOf(name)] = spells[name].Cost.Time;
 
             ShowInfoPar(localize.GetString(name), goodAbilClr, gameWidth/2, gameHeight/2, true, true);
 
@@ -771,6 +772,7 @@ namespace DarkKingdomCore
 
         public void battleFrmMainMenu(Button btn, bool isTouch)
         {
+            RotateCarousel(frmBattle);
             StartBattle();
         }
 

@@ -143,7 +143,7 @@ namespace DarkKingdomCore
                 prgsProduction[prod_btn_idx] = btnsProduction[prod_btn_idx].AddChild(new Progress(0d, 0d, 0, 0, (int)Offsets.ProdPanelOutOfViewButton, (int)Offsets.ProdPanelOutOfViewButton, 0d, true));
             }
             // Главное меню.
-            frmMainMenu = MainContainer.AddChild(new Frame(0, 0, (int)Offsets.MainMenuButtonSide, (int)Offsets.MainMenuButtonSide, 0f, 0f, false)
+            frmMainMenu = MainContainer.AddChild(new Frame(0, 0, (int)Offsets.MainMenuButtonSide * 2 - (int)Offsets.MainMenuInnerButton, (int)Offsets.MainMenuButtonSide, 0f, 0f, false)
             {
                 LeftBorder = false,
                 TopBorder = false,
@@ -151,6 +151,9 @@ namespace DarkKingdomCore
             // Same square sizing as the exit button, 74 - 2 * 5 = 64 per side.
             frmMainMenu.AddChild(new Button(battleFrmMainMenu, (int)Offsets.MainMenuInnerButton, 0, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, 0f, 0.5f, true))
                 .AddChild(new Picture(new Appearance(sprites["big_icons"], (int)DarkKingdomCommon.BigIcons.BattleBtn), 0, 0, 0, 0, 0.5f, 0.5f, true));
+            // The profile button sits right of the battle button, one button side further.
+            frmMainMenu.AddChild(new Button(profileFrmMainMenu, (int)Offsets.MainMenuButtonSide, 0, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, 0f, 0.5f, true))
+                .AddChild(new Picture(new Appearance(sprites["big_icons"], (int)DarkKingdomCommon.BigIcons.ProfileBtn), 0, 0, 0, 0, 0.5f, 0.5f, true));
             // Панель ресурсов.
             frmResources = MainContainer.AddChild(new Frame(0, 0, (int)Offsets.ResPanelWidth, (int)Offsets.ResPanelHeight, 1f, 0f, false)
             {
@@ -174,7 +177,7 @@ namespace DarkKingdomCore
             pctPauseFrmResources = frmResources.AddChild(new Button(pauseFrmResources_Clicked, Keys.Escape, -5, 0, (int)Offsets.ResPanelHeight - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.ResPanelHeight - (int)Offsets.MainMenuInnerButton * 2, 1f, 0.5f, true))
                 .AddChild(new Picture(new Appearance(sprites["medium_icons"], (int)DarkKingdomCommon.MediumIcons.PauseBtn), 0, 0, (int)Offsets.ResPanelHeight - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.ResPanelHeight - (int)Offsets.MainMenuInnerButton * 2, 0.5f, 0.5f, true));
             // Панель правого меню.
-            frmRightMenu = MainContainer.AddChild(new Frame(0, 0, (int)Offsets.MainMenuButtonSide, (int)Offsets.MainMenuButtonSide, 1f, 0, false)
+            frmRightMenu = MainContainer.AddChild(new Frame(0, 0, (int)Offsets.MainMenuButtonSide * 2 - (int)Offsets.MainMenuInnerButton, (int)Offsets.MainMenuButtonSide, 1f, 0, false)
             {
                 RightBorder = false,
                 TopBorder = false,
@@ -183,6 +186,8 @@ namespace DarkKingdomCore
             // by 64.
             frmRightMenu.AddChild(new Button(exitFrmMenuExit_Clicked, Keys.Escape, (int)Offsets.MainMenuInnerButton, 0, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, 0f, 0.5f, true))
                 .AddChild(new Picture(new Appearance(sprites["medium_icons"], (int)DarkKingdomCommon.MediumIcons.ExitBtn), 0, 0, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, 0.5f, 0.5f, true));
+            frmRightMenu.AddChild(new Button(settingsFrmMenuExit_Clicked, (int)Offsets.MainMenuButtonSide, 0, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, 0f, 0.5f, true))
+                .AddChild(new Picture(new Appearance(sprites["medium_icons"], (int)DarkKingdomCommon.MediumIcons.SettingsBtn), 0, 0, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, 0.5f, 0.5f, true));
             // Фрейм с надпись.
             frmBattle = MainContainer.AddChild(new Frame(0, 0, 450, 330, 0.5f, 0.5f, false)
             {
@@ -242,6 +247,11 @@ namespace DarkKingdomCore
             // Кнопка старта боя.
             frmBattle.AddChild(new Button(btnStartBattle, Keys.Enter, 0, -1 * (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.ButtonWidthMainMenu, 45, 0.5f, 1f, true))
                 .AddChild(new Label("Играть", 20, Color.Black, 0, 0, 0.5f, 0.5f, true));
+            // Экран профиля: стоит в карусели рядом с экраном битвы.
+            frmProfile = MainContainer.AddChild(new Frame(0, 0, 450, 330, 0.5f, 0.5f, false));
+            frmProfile.AddChild(new Label("Профиль", 30, Color.Black, 0, 7, 0.5f, 0f, true));
+            for (int idx_prof = 0; idx_prof <= 7; idx_prof++)
+                lblsfrmProfile.Add(frmProfile.AddChild(new Label("", 16, Color.Black, 0, 60 + idx_prof * 32, 0.5f, 0f, true)));
             // Задний фон.
             frmBack = MainContainer.AddChild(new Frame(0, 0, -1, -1, 0.5f, 0.5f, false)
             {
