@@ -287,7 +287,7 @@ namespace DarkKingdomCore
                 cSpells.ApplyTheme(defaultTheme); // Применяем тему к кнопкам
                 // The container width is taken from the last button, which is the rightmost
                 // because positions grow with the index.
-                cSpells.W = cSpells.Children.Last().FinalRight;
+                cSpells.W = cSpells.Children.Last().Right;
                 btnSelectSpells.IsDisabled = false;
             }
             else
@@ -664,9 +664,9 @@ namespace DarkKingdomCore
         /// </summary>
         public void SetUnits()
         {
+            cUnits.Children.Clear();
             if (plrs[0].unitsList.Count > 0)
             {
-                cUnits.Children.Clear();
                 int hinterval = 0;
                 int lasttier = unitPrms[plrs[0].unitsList[0]].Cost.Tier;
                 for (int i = 0; i < plrs[0].unitsList.Count; i++)

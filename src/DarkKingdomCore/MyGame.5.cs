@@ -971,6 +971,16 @@ namespace DarkKingdomCore
                 {
                     ProfileManager.Instance.All[curProfile].maxkills = plrs[1].statDeaths;
                 }
+
+                // What was unlocked is handed on to the profile, where an empty value marks an
+                // opened achievement.
+                foreach (string achiv in unlockedAchivs)
+                {
+                    ProfileManager.Instance.All[curProfile].achivs[achiv] = "";
+                }
+                ProfileManager.Instance.All[curProfile].units.AddRange(unlockedUnits);
+                unlockedAchivs.Clear();
+                unlockedUnits.Clear();
             }
             gState = GameState.MainMenu;
             Pause = false;

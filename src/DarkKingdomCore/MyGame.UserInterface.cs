@@ -78,10 +78,9 @@ namespace DarkKingdomCore
                 btnSelectSpells.IsSelected = false;
                 btnSelectBuildings.IsSelected = false;
                 // Resizes the panel to fit whichever is wider, the last unit in the container or
-                // the right edge of the third tab button, plus the inner margin. Children.Last()
-                // throws if the container is empty, so the units container must already hold at
-                // least one child before this tab is clicked.
-                frmUnits.W = Math.Max(cUnits.Children.Last().Right, btnSelectBuildings.Right) + (int)Offsets.ProdPanelInnerButton;
+                // the right edge of the third tab button, plus the inner margin. A battle may be
+                // fought with spells alone, so the units container can be empty here.
+                frmUnits.W = Math.Max(cUnits.Children.LastOrDefault()?.Right ?? 0, btnSelectBuildings.Right) + (int)Offsets.ProdPanelInnerButton;
             }, (int)Offsets.BottomMenuLeft, (int)Offsets.BottomMenuBottom, (int)Offsets.BottomMenuButtonWidth, (int)Offsets.BottomMenuHeight, 0f, 1f, true));
             btnSelectUnits.AddChild(new Label("Существа", 16, Color.Black, 0, 0, 0.5f, 0.5f, true));
             // btnSelectSpells.
@@ -399,11 +398,11 @@ namespace DarkKingdomCore
             frmConfirm.AddChild(new Label("Вы уверены", 30, Color.Black, 0, 7, 0.5f, 0.0f, true));
             lblTextFrmConfirm = frmConfirm.AddChild(new Label("", 20, Color.Black, 0, 50, 0.5f, 0.0f, true));
             // The window is hidden before the result is set, so code resumed by the awaiting task
-            // sees the confirm window already closing. The ?. skips the result when no
-            // confirmation is pending.
-            frmConfirm.AddChild(new Button((Button btn, bool isTouch) => { frmConfirm.Hide(mainAnimator); taskConfirm?.SetResult(true); }, Keys.Enter, 15, -10, (int)Offsets.ButtonWidthMainMenu, 45, 0f, 1f, true))
+            // sees the confirm window already closing. No result is set when no
+            // confirmation is pending, or when a second press reaches the closing window.
+            frmConfirm.AddChild(new Button((Button btn, bool isTouch) => { frmConfirm.Hide(mainAnimator); taskConfirm?.TrySetResult(true); }, Keys.Enter, 15, -10, (int)Offsets.ButtonWidthMainMenu, 45, 0f, 1f, true))
                 .AddChild(new Label("Да", 20, Color.Black, 0, 0, 0.5f, 0.5f, true));
-            frmConfirm.AddChild(new Button((Button btn, bool isTouch) => { frmConfirm.Hide(mainAnimator); taskConfirm?.SetResult(false); }, Keys.Escape, -15, -10, (int)Offsets.ButtonWidthMainMenu, 45, 1f, 1f, true))
+            frmConfirm.AddChild(new Button((Button btn, bool isTouch) => { frmConfirm.Hide(mainAnimator); taskConfirm?.TrySetResult(false); }, Keys.Escape, -15, -10, (int)Offsets.ButtonWidthMainMenu, 45, 1f, 1f, true))
                 .AddChild(new Label("Нет", 20, Color.Black, 0, 0, 0.5f, 0.5f, true));
             // The default theme is applied to the whole tree first and the back theme after it, so
             // that frmBack keeps its own look; reversing the order would overwrite the backdrop's
