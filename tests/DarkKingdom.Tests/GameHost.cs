@@ -108,7 +108,7 @@ namespace DarkKingdom.Tests
         {
             Tick(10);
             Click(Btn(caption));
-            Tick(10);
+            Tick(25);
         }
 
         public void Hover(Block b)

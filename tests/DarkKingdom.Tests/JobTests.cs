@@ -285,7 +285,6 @@ namespace DarkKingdom.Tests
             h.Tick(10);
             h.Click(formats.Children[1]);
             h.Click("Применить");
-            h.Tick(10);
             Assert.Equal(1366, h.Game.GraphicsDevice.PresentationParameters.BackBufferWidth);
             Assert.Equal(1366, h.My.MainContainer.W);
             Assert.Equal(1.5f, h.My.MainContainer.FinalChildrenScaleX);
@@ -295,12 +294,10 @@ namespace DarkKingdom.Tests
             h.Tick(10);
             h.Click(formats.Children[0]);
             h.Click("Применить");
-            h.Tick(10);
             Assert.Equal(800, h.Game.GraphicsDevice.PresentationParameters.BackBufferWidth);
             h.Click(open);
             h.Tick(10);
             h.Click("Назад");
-            h.Tick(10);
             Assert.False(h.Shown("Применить"));
         });
 
