@@ -660,8 +660,9 @@ namespace DarkKingdomCore
             plrs[0].Resources = plrs[0].Resources - spells[name].Cost;
             // The recharge slot is located by the spell's position in spllsList. A Jackpot that
             // rolled itself out of the list has no slot left to recharge.
-            if (plrs[0].spllsList.Contains(name))
-                plrs[0].spellsRchrg[plrs[0].spllsList.IndexOf(name)] = spells[name].Cost.Time;
+            int slot = plrs[0].spllsList.IndexOf(name);
+            if (slot > -1)
+                plrs[0].spellsRchrg[slot] = spells[name].Cost.Time;
 
             ShowInfoPar(localize.GetString(name), goodAbilClr, gameWidth/2, gameHeight/2, true, true);
 

@@ -15,6 +15,16 @@ namespace DarkKingdomCore
         public float ast;
         public int ltime;
 
+        protected Particle(float x, float y, float dx, float dy, float ay, int ltime)
+        {
+            this.x = x;
+            this.y = y;
+            this.dx = dx;
+            this.dy = dy;
+            this.ay = ay;
+            this.ltime = ltime;
+        }
+
         public abstract void XNADraw(SpriteBatch sb);
     }
 
@@ -23,14 +33,9 @@ namespace DarkKingdomCore
         public Appearance app;
         public bool flip;
 
-        public ImageParticle(Appearance app, float x, float y, float dx, float dy, int ltime, bool flip = false)
+        public ImageParticle(Appearance app, float x, float y, float dx, float dy, int ltime, bool flip = false) : base(x, y, dx, dy, 0, ltime)
         {
             this.app = app;
-            this.x = x;
-            this.y = y;
-            this.dx = dx;
-            this.dy = dy;
-            this.ltime = ltime;
             this.flip = flip;
         }
 
@@ -46,16 +51,10 @@ namespace DarkKingdomCore
         public Color clr;
         public string text;
 
-        public TextParticle(SpriteFont font, Color clr, float x, float y, float dx, float dy, float ay, int ltime, string text)
+        public TextParticle(SpriteFont font, Color clr, float x, float y, float dx, float dy, float ay, int ltime, string text) : base(x, y, dx, dy, ay, ltime)
         {
             this.font = font;
             this.clr = clr;
-            this.x = x;
-            this.y = y;
-            this.dx = dx;
-            this.dy = dy;
-            this.ay = ay;
-            this.ltime = ltime;
             this.text = text;
             ast = 1f / ltime;
         }
