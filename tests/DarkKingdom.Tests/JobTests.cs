@@ -22,7 +22,7 @@ namespace DarkKingdom.Tests
         {
             Assert.True(h.My.isLoaded);
             Assert.Equal("Люди", h.My.localize.GetString("Humans"));
-            Assert.Equal(new[] { 10, 12, 14, 16, 20, 30 }, h.My.Fonts.Select(f => f.Item1));
+            Assert.Equal(new[] { 10, 12, 14, 16, 18, 20, 21, 24, 28, 30, 32, 40, 45, 60 }, h.My.Fonts.Select(f => f.Item1));
             Assert.True(MyGame.sprites["small_icons"].Texture.Width > 0);
             Assert.Contains("Paladin", MyGame.unitPrms.Keys);
             Assert.Equal(20, h.My.spells.Count);
@@ -288,6 +288,9 @@ namespace DarkKingdom.Tests
             Assert.Equal(1366, h.Game.GraphicsDevice.PresentationParameters.BackBufferWidth);
             Assert.Equal(1366, h.My.MainContainer.W);
             Assert.Equal(1.5f, h.My.MainContainer.FinalChildrenScaleX);
+            var labels = GameHost.Tree(h.Field<Frame>("frmBattle")).OfType<Label>().ToList();
+            Assert.Same(h.My.Fonts.Single(f => f.Item1 == 45).Item2, labels.Single(l => l.Text == "Битва").FinalFont);
+            Assert.Same(h.My.Fonts.Single(f => f.Item1 == 21).Item2, labels.First(l => l.Size == 14).FinalFont);
             Assert.False(h.Shown("Применить"));
 
             h.Click(open);
