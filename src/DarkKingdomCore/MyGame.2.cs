@@ -85,15 +85,15 @@ namespace DarkKingdomCore
                 {
                     ucnt = lcheck;
                 }
-                // One slot is reserved for the high tier; the rest splits with mid getting the
-                // floor of half and low the remainder. Example: ucnt 6 gives high 1, mid 2, low 3;
-                // ucnt 1 gives high 1, mid 0, low 0.
-                int highcur = 1, medcur = (ucnt - highcur) / 2;
+                // One slot, if any is left, is reserved for the high tier; the rest splits with mid
+                // getting the floor of half and low the remainder. Example: ucnt 6 gives high 1,
+                // mid 2, low 3; ucnt 1 gives high 1, mid 0, low 0; ucnt 0 gives nothing.
+                int highcur = Math.Min(ucnt, 1), medcur = (ucnt - highcur) / 2;
                 int locur = ucnt - medcur - highcur;
                 // With only one slot left, a mid unit is still requested so that a missing high
                 // unit can be replaced; this can yield one more unit than ucnt when both high and
                 // mid exist.
-                if (locur == 0 && medcur == 0 && med.Count > 0)
+                if (locur == 0 && medcur == 0 && highcur > 0 && med.Count > 0)
                 {
                     medcur = 1;
                 }

@@ -133,8 +133,8 @@ namespace DarkKingdomCore
     {
       switch (race)
       {
-        case "Humans": return "hqs_daemonic";
-        case "Demons": return "hqs_human";
+        case "Humans": return "hqs_human";
+        case "Demons": return "hqs_daemonic";
         case "Dwarfs": return "hqs_dvarven";
         case "Elves": return "hqs_elvish";
         case "Horde": return "hqs_orcish";

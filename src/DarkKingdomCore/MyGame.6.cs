@@ -312,6 +312,7 @@ namespace DarkKingdomCore
         public bool DoUnitsSpells(string name, List<Unit> trgs)
         {
             bool isFail = true;
+            bool isDone = false;
             foreach(Unit un in trgs)
             {
                 // Buildings and spell-proof units are always rejected, whatever the spell.
@@ -368,8 +369,8 @@ namespace DarkKingdomCore
                 }
 
                 // Cleared before the switch. Polymorph and Transmutation set isFail back to true
-                // when they find no replacement, but an earlier success on another target in the
-                // same batch has already made the cast count.
+                // when they find no replacement; a success on any target in the batch makes the
+                // cast count.
                 isFail = false;
                 switch (name)
                 {
@@ -519,9 +520,10 @@ namespace DarkKingdomCore
                         un.purified = true;
                         break;
                 }
+                isDone |= !isFail;
             }
 
-            if (!isFail)
+            if (isDone)
             {
                 SpellComplete(name);
                 return true; 

@@ -513,7 +513,8 @@ namespace DarkKingdomCore
         /// <param name="u"></param>
         /// <param name="val"></param>
         /// <param name="ignorearmor"></param>
-        public void Harm(Unit u, float val, bool ignorearmor, EffectType dt = EffectType.Normal)
+        /// <param name="mirrored">the hit is itself mirrored damage, which is not mirrored again</param>
+        public void Harm(Unit u, float val, bool ignorearmor, EffectType dt = EffectType.Normal, bool mirrored = false)
         {
             if (!u.AbsContains("Invulnerable"))
             {
@@ -559,12 +560,12 @@ namespace DarkKingdomCore
                     }
                 }
                 // The mirrored damage goes to the opposing hero with armour ignored. It uses the
-                // value after armour and the minimum of 1. Since this is Harm again, a
-                // mirror-bearing hero on the other side would bounce damage back.
-                if (u.AbsContains("Damage_mirror"))
+                // value after armour and the minimum of 1. It is not mirrored back, so two
+                // mirror-bearing heroes do not bounce damage between them.
+                if (u.AbsContains("Damage_mirror") && !mirrored)
                 {
                     if (plrs[1 - u.owner].heroUnit != null)
-                        Harm(plrs[1 - u.owner].heroUnit, val, true, EffectType.Bad);
+                        Harm(plrs[1 - u.owner].heroUnit, val, true, EffectType.Bad, true);
                 }
             }
             else

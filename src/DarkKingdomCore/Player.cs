@@ -114,8 +114,8 @@ namespace DarkKingdomCore
             return prdQ.Count+readyUnits.Count < 7 && res.EnoughFor(MyGame.unitPrms[name].Cost) && CheckForLimit(name) && !banned.Contains(name);
         }
         public bool CheckForLimit(string name) {
-            // Heroic units: on the field and in the queue, any heroic unit counts, but ready units
-            // count only when they share this name. One is enough to refuse.
+            // Heroic units: any heroic unit on the field, in the queue or ready counts. One is
+            // enough to refuse.
             if (MyGame.unitPrms[name].isHeroic) {
                 int i = 0;
                 foreach (Unit u in MyGame.units)
@@ -123,7 +123,7 @@ namespace DarkKingdomCore
                     if (u.owner == id && u.parameters.isHeroic) { i++; }
                 }
                 foreach (string s in prdQ) { if (MyGame.unitPrms[s].isHeroic) { i++; } }
-                foreach (string s in readyUnits) { if (s == name) { i++; } }
+                foreach (string s in readyUnits) { if (MyGame.unitPrms[s].isHeroic) { i++; } }
                 return i == 0; }
             else {
                 // A maxLimit of 0 means no limit.

@@ -150,10 +150,13 @@ namespace MonoInterface
             if (Visible)
             {
                 // With an animation the block stays visible until it ends; a second Hide in that
-                // time starts it again.
+                // time leaves it running.
                 if ((animator != null) && (HideAnimation != null))
                 {
-                    animator.AddChild<Animation>(HideAnimation).Begin();
+                    if (!animator.Animations.Contains(HideAnimation))
+                    {
+                        animator.AddChild<Animation>(HideAnimation).Begin();
+                    }
                 }
                 else
                 {

@@ -23,8 +23,8 @@ namespace MonoInterface
 
         /// <summary>
         /// Layers from the bottom up: back, selected overlay, children, disabled overlay over the
-        /// children, then the front texture for highlight or press. Per-button textures override
-        /// the theme's.
+        /// children, then the front texture for highlight and the pressed texture for press.
+        /// Per-button textures override the theme's.
         /// </summary>
         public override void Draw(SpriteBatch sb, float parentAlpha)
         {
@@ -56,7 +56,7 @@ namespace MonoInterface
 
                 if (IsPressed)
                 {
-                    (FrontTexture ?? CurrentTheme.ButtonFrontTexture).Draw(sb, FinalX, FinalY, FinalW, FinalH, parentAlpha: parentAlpha * Alpha);
+                    (PressedTexture ?? CurrentTheme.ButtonPressedTexture).Draw(sb, FinalX, FinalY, FinalW, FinalH, parentAlpha: parentAlpha * Alpha);
                     IsPressed = false;
                 }
             }

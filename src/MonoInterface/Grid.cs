@@ -32,12 +32,12 @@ namespace MonoInterface
                     }
                 } else if (Orientation == Orientations.TopToBottom)
                 {
-                    x = child.X;
+                    x = Children.Last().X;
                     y = Children.Last().Bottom + child.Y;
                     if (y + child.H > H)
                     {
                         x = Children.Last().Right + child.X;
-                        y = Children.Last().Y;
+                        y = child.Y;
                     }
                 }
 

@@ -67,7 +67,7 @@ namespace MonoInterface
                         System.Console.WriteLine(text);
                     }
                 }
-                sb.DrawString(FinalFont, text, new Vector2(FinalX, FinalY), new Color(TextColor ?? CurrentTheme.FontColor, parentAlpha * Alpha));
+                sb.DrawString(FinalFont, text, new Vector2(FinalX, FinalY), (TextColor ?? CurrentTheme.FontColor) * (parentAlpha * Alpha));
             }
         }
 

@@ -27,15 +27,16 @@ namespace MonoInterface
 		public void Draw(int ind, float x, float y, SpriteBatch sb,
 			SpriteEffects effect = SpriteEffects.None, float alpha = 1)
 		{
-			// Full opacity keeps Color.White; otherwise a white tint carries the alpha.
-			Color color = alpha == 1 ? Color.White : new Color(1f, 1f, 1f, alpha);
+			// Full opacity keeps Color.White; otherwise a white tint premultiplied by the alpha, as
+			// SpriteBatch's default blending expects.
+			Color color = alpha == 1 ? Color.White : Color.White * alpha;
 			sb.Draw(Texture, new Microsoft.Xna.Framework.Vector2(x, y), RectFromIndex(ind), color, 0, Vector2.Zero, 1, effect, 0);
 		}
 
 		public void Draw(int ind, int x, int y, int w, int h, SpriteBatch sb,
 			SpriteEffects effect = SpriteEffects.None, float alpha = 1)
 		{
-			Color color = alpha == 1 ? Color.White : new Color(1f, 1f, 1f, alpha);
+			Color color = alpha == 1 ? Color.White : Color.White * alpha;
 			sb.Draw(Texture, new Rectangle(x, y, w, h), RectFromIndex(ind), color, 0, Vector2.Zero, effect, 0);
 		}
 

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DarkKingdomCore;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using MonoInterface;
 using Xunit;
@@ -42,6 +44,21 @@ namespace DarkKingdom.Tests
             h.Click(sw[0].Children[1]);
             h.Click(sw[1].Children[1]);
             h.Click(sw[1].Children[1]);
+
+            // The cross-fade's end: a switcher drawn at alpha 0 leaves nothing on the screen.
+            var gd = h.Game.GraphicsDevice;
+            using var target = new RenderTarget2D(gd, gd.PresentationParameters.BackBufferWidth, gd.PresentationParameters.BackBufferHeight);
+            using var sb = new SpriteBatch(gd);
+            gd.SetRenderTarget(target);
+            gd.Clear(Color.Black);
+            sb.Begin();
+            sw[0].Draw(sb, 0);
+            sb.End();
+            gd.SetRenderTarget(null);
+            var pixels = new Color[target.Width * target.Height];
+            target.GetData(pixels);
+            Assert.All(pixels.Distinct(), c => Assert.Equal(Color.Black, c));
+
             h.Key(Keys.Right);
             h.Key(Keys.Right);
             h.Key(Keys.Left);
@@ -165,6 +182,8 @@ namespace DarkKingdom.Tests
         public void Simulation_UnitsWalkFightDieEarnAndTheAIPlays() => GameHost.Run(h =>
         {
             h.Fight(1, 2, 1, "Militia", "Archer");
+            Assert.Equal("hqs_human2", MyGame.plrs[0].heroUnit.parameters.spriteName);
+            Assert.Equal("hqs_undead2", MyGame.plrs[1].heroUnit.parameters.spriteName);
             int money = MyGame.plrs[0].res.Money;
             var archer = h.Spawn(0, "Archer");
             var militia = h.Spawn(0, "Militia");

@@ -37,6 +37,9 @@ namespace DarkKingdom.Tests
             p.prdQ.Add("Vampire");
             Assert.False(p.CheckForLimit("Paladin"));
             p.prdQ.Clear();
+            p.readyUnits.Add("Vampire");
+            Assert.False(p.CheckForLimit("Paladin"));
+            p.readyUnits.Clear();
 
             p.prdQ.AddRange(new[] { "Knight", "Knight" });
             Assert.True(p.CheckForLimit("Knight"));
@@ -65,7 +68,7 @@ namespace DarkKingdom.Tests
         });
 
         [Fact]
-        public void HarmAndHeal_FollowArmourMinimumInvulnerabilityCapsAndRepair() => GameHost.Run(h =>
+        public void HarmAndHeal_FollowArmourMinimumInvulnerabilityCapsRepairAndMirrorOnce() => GameHost.Run(h =>
         {
             var knight = New(h, "Knight");
             h.My.Harm(knight, 40, false);
@@ -94,6 +97,15 @@ namespace DarkKingdom.Tests
             h.My.Heal(militia, 20);
             Assert.Equal(17, militia.parameters.Attack.MinDamage);
             Assert.Equal(1, militia.parameters.Attack.Range);
+
+            h.Fight(1, 2, 1, "Militia");
+            var (castle, enemyCastle) = (MyGame.plrs[0].heroUnit, MyGame.plrs[1].heroUnit);
+            castle.AddAbility("Damage_mirror", EffectType.Good);
+            enemyCastle.AddAbility("Damage_mirror", EffectType.Good);
+            float hp = castle.hp, enemyHp = enemyCastle.hp;
+            h.My.Harm(castle, 10, true);
+            Assert.Equal(hp - 10, castle.hp);
+            Assert.Equal(enemyHp - 10, enemyCastle.hp);
         });
 
         [Fact]
@@ -258,7 +270,7 @@ namespace DarkKingdom.Tests
         });
 
         [Fact]
-        public void TargetedSpells_AreRefusedOnBuildingsAndSpellproofUnits() => GameHost.Run(h =>
+        public void TargetedSpells_AreRefusedOnBuildingsAndSpellproofUnitsAndCountIfOneTargetTakes() => GameHost.Run(h =>
         {
             h.Fight(1, 2, 1, "Heal");
             var p = MyGame.plrs[0];
@@ -269,7 +281,20 @@ namespace DarkKingdom.Tests
             Assert.False(h.My.DoUnitsSpells("Heal", new List<Unit> { zombie }));
             Assert.Equal(500, p.res.Money);
             Assert.Equal(0, p.spellsRchrg[0]);
+
+            var militia = h.Spawn(0, "Militia");
+            Assert.True(h.My.DoUnitsSpells("Transmutation", new List<Unit> { militia, h.Spawn(0, "Paladin") }));
+            Assert.Equal(2, militia.parameters.Cost.Tier);
+            Assert.Equal(500 - h.My.spells["Transmutation"].Cost.Money, p.res.Money);
         });
+
+        [Fact]
+        public void Grid_TopToBottomFillsAColumnThenStartsTheNextAtTheTop()
+        {
+            var grid = new Grid(Grid.Orientations.TopToBottom, 0, 0, 200, 100);
+            var cells = Enumerable.Range(0, 4).Select(_ => grid.AddChild(new Container(0, 0, 40, 40))).ToList();
+            Assert.Equal(new[] { (0, 0), (0, 40), (40, 0), (40, 40) }, cells.Select(c => (c.X, c.Y)));
+        }
 
         [Fact]
         public void Modes_EndAtSunriseSunsetOrWhenAUnitCrosses() => GameHost.Run(h =>
