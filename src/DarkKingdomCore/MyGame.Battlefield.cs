@@ -6,15 +6,14 @@ using Microsoft.Xna.Framework.Graphics;
 using MonoInterface;
 using System.Threading.Tasks;
 
-#nullable disable
 namespace DarkKingdomCore
 {
   public partial class MyGame
   {
     public Task<bool> ShowDialogConfirmation(string str)
     {
-      this.lblTextFrmConfirm.Text = str;
-      this.frmConfirm.Show(this.mainAnimator);
+      lblTextFrmConfirm.Text = str;
+      frmConfirm.Show(mainAnimator);
       // The task is created only after the form is shown. The caller awaits the returned task, so
       // whatever completes taskConfirm must run after this method returns.
       taskConfirm = new TaskCompletionSource<bool>();
@@ -62,16 +61,8 @@ namespace DarkKingdomCore
 
     public void StartPlaying()
     {
-      this.ShowSomeChildren(new Block[]
-      {
-        this.frmUnits,
-        this.frmResources
-      });
-      this.HideSomeChildren(new Block[]
-      {
-        this.frmMainMenu,
-        this.frmRightMenu
-      });
+      ShowSomeChildren(frmUnits, frmResources);
+      HideSomeChildren(frmMainMenu, frmRightMenu);
       SetPlayerAI(startAutofight);
 
       plrs[0].unitsList.Clear();
@@ -100,7 +91,7 @@ namespace DarkKingdomCore
       }
 
       // Buildings fill the opponent's remaining slots up to the 10-slot total.
-      plrs[1].bonusList = RandomizeBuildings(10 - plrs[1].unitsList.Count, plrs[1].bonusList);
+      plrs[1].bonusList = RandomizeBuildings(preGameSlotCnt - plrs[1].unitsList.Count, plrs[1].bonusList);
 
       plrs[0].hero = "Castle";
       plrs[1].hero = "Castle";
@@ -109,7 +100,7 @@ namespace DarkKingdomCore
 
       // StartAgain rebuilds the units list, so the castle races are assigned after it. Player 1's
       // castle sits at index 0 when player 0 has no hero, and at index 1 otherwise.
-      this.StartAgain();
+      StartAgain();
       if (plrs[0].hero != "")
         units[0].parameters.Race = plrs[0].race;
       if (plrs[1].hero != "")
@@ -125,7 +116,7 @@ namespace DarkKingdomCore
       }
 
       btnSelectUnits.Click(0, 0, true);
-      this.ShowInfoPar(localize.GetString(gType.ToString() + "Desc"), goodAbilClr, (float)(MyGame.gameWidth / 2), (float)(MyGame.gameHeight / 2), true, true);
+      ShowInfoPar(localize.GetString(gType.ToString() + "Desc"), goodAbilClr, gameWidth / 2, gameHeight / 2, true, true);
 
     }
 
@@ -147,11 +138,11 @@ namespace DarkKingdomCore
 
     public void StartBattle()
     {
-      this.frmBattle.Show(this.mainAnimator);
-      this.frmPreGame.Hide(this.mainAnimator);
-      this.races1SwitcherFrmBattle.Current = 0;
-      this.races2SwitcherFrmBattle.Current = 0;
-      this.modeSwitcherFrmBattle.Current = 1;
+      frmBattle.Show(mainAnimator);
+      frmPreGame.Hide(mainAnimator);
+      races1SwitcherFrmBattle.Current = 0;
+      races2SwitcherFrmBattle.Current = 0;
+      modeSwitcherFrmBattle.Current = 1;
     }
 
     public void SetPreGameLists()
@@ -159,58 +150,58 @@ namespace DarkKingdomCore
       Picture child;
       // Slots are filled in order: units, then spells, then buildings. Each later list is indexed
       // by subtracting the counts of the lists before it. Slots left over show the empty texture.
-      for (int index = 0; index < this.preGameSlotCnt; index++)
+      for (int index = 0; index < preGameSlotCnt; index++)
       {
-        child = (Picture)((Button)this.cSelectedPreGame.Children[index]).Children[0];
-        if (this.preGameUnits.Count > index)
-          child.spriteRef = MyGame.unitPrms[this.preGameUnits[index]].iconApp;
-        else if (this.preGameSpells.Count > index - this.preGameUnits.Count)
-          child.spriteRef = new Appearance(MyGame.sprites["spells_icons"], this.spells[this.preGameSpells[index - this.preGameUnits.Count]].Img);
-        else if (this.preGameBonus.Count > index - this.preGameUnits.Count - this.preGameSpells.Count)
-          child.spriteRef = MyGame.unitPrms[this.preGameBonus[index - this.preGameUnits.Count - this.preGameSpells.Count]].iconApp;
+        child = (Picture)((Button)cSelectedPreGame.Children[index]).Children[0];
+        if (preGameUnits.Count > index)
+          child.spriteRef = unitPrms[preGameUnits[index]].iconApp;
+        else if (preGameSpells.Count > index - preGameUnits.Count)
+          child.spriteRef = new Appearance(sprites["spells_icons"], spells[preGameSpells[index - preGameUnits.Count]].Img);
+        else if (preGameBonus.Count > index - preGameUnits.Count - preGameSpells.Count)
+          child.spriteRef = unitPrms[preGameBonus[index - preGameUnits.Count - preGameSpells.Count]].iconApp;
         else
-          child.spriteRef = this.defaultTheme.EmptyTexture;
+          child.spriteRef = defaultTheme.EmptyTexture;
       }
       // A button is disabled if its item is already chosen, if all 10 slots are full, or if its
       // own category already holds 7.
-      bool flag = this.preGameUnits.Count + this.preGameSpells.Count + this.preGameBonus.Count == 10;
-      for (int index = 0; index < this.unitsPreGame.Count; ++index)
-        ((Button)this.cUnitsPreGame.Children[index]).IsDisabled = this.preGameUnits.Contains(this.unitsPreGame[index]) | flag || this.preGameUnits.Count == 7;
-      for (int index = 0; index < this.spellsPreGame.Count; ++index)
-        ((Button)this.cSpellsPreGame.Children[index]).IsDisabled = this.preGameSpells.Contains(this.spellsPreGame[index]) | flag || this.preGameSpells.Count == 7;
-      for (int index = 0; index < this.startBuildingsList.Count; ++index)
-        ((Button)this.cBuildingsPreGame.Children[index]).IsDisabled = this.preGameBonus.Contains(this.startBuildingsList[index]) | flag || this.preGameBonus.Count == 7;
+      bool allSlotsFull = preGameUnits.Count + preGameSpells.Count + preGameBonus.Count == preGameSlotCnt;
+      for (int index = 0; index < unitsPreGame.Count; ++index)
+        ((Button)cUnitsPreGame.Children[index]).IsDisabled = preGameUnits.Contains(unitsPreGame[index]) || allSlotsFull || preGameUnits.Count == 7;
+      for (int index = 0; index < spellsPreGame.Count; ++index)
+        ((Button)cSpellsPreGame.Children[index]).IsDisabled = preGameSpells.Contains(spellsPreGame[index]) || allSlotsFull || preGameSpells.Count == 7;
+      for (int index = 0; index < startBuildingsList.Count; ++index)
+        ((Button)cBuildingsPreGame.Children[index]).IsDisabled = preGameBonus.Contains(startBuildingsList[index]) || allSlotsFull || preGameBonus.Count == 7;
       // Fighting needs at least one chosen item.
-      this.btnFightPreGame.IsDisabled = this.preGameUnits.Count + this.preGameSpells.Count + this.preGameBonus.Count == 0;
+      btnFightPreGame.IsDisabled = preGameUnits.Count + preGameSpells.Count + preGameBonus.Count == 0;
     }
 
     public void SetEditorUnits()
     {
     }
 
-    public List<string> SortUnitsLists(List<string> units) => units.OrderBy<string, int>((Func<string, int>)(unit => MyGame.unitPrms[unit].Cost.Tier)).ThenBy<string, int>((Func<string, int>)(unit => MyGame.unitPrms[unit].Cost.Money)).ToList<string>();
+    public List<string> SortUnitsLists(List<string> units) => units.OrderBy(unit => unitPrms[unit].Cost.Tier).ThenBy(unit => unitPrms[unit].Cost.Money).ToList();
 
-    public List<string> SortSpellsLists(List<string> spells) => spells.OrderBy<string, int>((Func<string, int>) (spell => this.spells[spell].Cost.Tier)).ThenBy<string, int>((Func<string, int>) (spell => this.spells[spell].Cost.Death)).ToList<string>();
+    public List<string> SortSpellsLists(List<string> spells) => spells.OrderBy(spell => this.spells[spell].Cost.Tier).ThenBy(spell => this.spells[spell].Cost.Death).ToList();
 
     public bool Pause
     {
-      get => this._pause;
+      get => _pause;
       set
       {
-        this._pause = value;
+        _pause = value;
         // The value is always stored, but the pause icon and battle menu change only while in
         // game.
-        if (MyGame.gState != GameState.InGame)
+        if (gState != GameState.InGame)
           return;
-        if (this._pause)
+        if (_pause)
         {
-          this.pctPauseFrmResources.spriteRef = new Appearance(MyGame.sprites["medium_icons"], 8);
-          this.frmBattleMenu.Show(this.mainAnimator);
+          pctPauseFrmResources.spriteRef = new Appearance(sprites["medium_icons"], 8);
+          frmBattleMenu.Show(mainAnimator);
         }
         else
         {
-          this.pctPauseFrmResources.spriteRef = new Appearance(MyGame.sprites["medium_icons"], 1);
-          this.frmBattleMenu.Hide(this.mainAnimator);
+          pctPauseFrmResources.spriteRef = new Appearance(sprites["medium_icons"], 1);
+          frmBattleMenu.Hide(mainAnimator);
         }
       }
     }
@@ -431,7 +422,7 @@ namespace DarkKingdomCore
         clr1B += stepB;
         clr1A += stepA;
       }
-      tex.SetData<Color>(data, 0, h);
+      tex.SetData(data, 0, h);
     }
 
     public void Draw(SpriteBatch spriteBatch)
@@ -468,13 +459,13 @@ namespace DarkKingdomCore
 
       // Ground is tiled in 100 px steps across the width.
       for (int x = 0; x < gameWidth; x += 100)
-        sprites[landBmp].Draw(0, (float)x, (float)(hor - 20), spriteBatch, SpriteEffects.None, 1f);
+        sprites[landBmp].Draw(0, x, hor - 20, spriteBatch, SpriteEffects.None, 1f);
 
       foreach (ImageParticle bush in bushpars)
         bush.XNADraw(spriteBatch);
 
       if (selU != null)
-        sprites["effects"].Draw(0, selU.x + deltax - 14f, (float)(hor - 22), spriteBatch, SpriteEffects.None, 1f);
+        sprites["effects"].Draw(0, selU.x + deltax - 14f, hor - 22, spriteBatch, SpriteEffects.None, 1f);
 
       foreach (Unit unit in units)
       {
@@ -496,7 +487,7 @@ namespace DarkKingdomCore
               deltay = 2f * (float)Math.Sin(unit.wingsWave);
           }
 
-          sprites["effects"].Draw(1, unit.x + deltax - 15f, (float)(hor - 22), spriteBatch, SpriteEffects.None, 1f);
+          sprites["effects"].Draw(1, unit.x + deltax - 15f, hor - 22, spriteBatch, SpriteEffects.None, 1f);
           // Units facing right anchor on rect.Left. Flipped units anchor on rect.Right minus the
           // sprite width, so both sides line up with the same hit rectangle.
           if (unit.moveside == 1)
@@ -505,7 +496,7 @@ namespace DarkKingdomCore
             unit.DrawCurrent((int)(unit.x + unit.parameters.rect.Right + deltax - sprites[unit.parameters.spriteName].W - unit.parameters.imgx), (int)(hor + unit.parameters.rect.Top + deltay + unit.parameters.imgy + 1f), spriteBatch, SpriteEffects.FlipHorizontally);
 
           if (unit.AbsContains("Invisible"))
-            sprites["effects"].Draw(2, unit.x - 16f, (float)(hor + unit.parameters.rect.Y - 32), spriteBatch, SpriteEffects.None, 1f);
+            sprites["effects"].Draw(2, unit.x - 16f, hor + unit.parameters.rect.Y - 32, spriteBatch, SpriteEffects.None, 1f);
         }
       }
 
@@ -529,12 +520,12 @@ namespace DarkKingdomCore
         if (plrs[0].hero == "Castle")
         {
           string castle = plrs[0].castleFileName + "1";
-          sprites[castle].Draw(0, 0f, (float)(hor - 2 * unitSize + 1), spriteBatch, SpriteEffects.None, 1f);
+          sprites[castle].Draw(0, 0f, hor - 2 * unitSize + 1, spriteBatch, SpriteEffects.None, 1f);
         }
         if (plrs[1].hero == "Castle")
         {
           string castle = plrs[1].castleFileName + "1";
-          sprites[castle].Draw(1, (float)(gameWidth - unitSize + 1), (float)(hor - 2 * unitSize + 2), spriteBatch, SpriteEffects.None, 1f);
+          sprites[castle].Draw(1, gameWidth - unitSize + 1, hor - 2 * unitSize + 2, spriteBatch, SpriteEffects.None, 1f);
         }
       }
 
@@ -607,8 +598,8 @@ namespace DarkKingdomCore
       _uiScale = uiScale;
       // Maps screen coordinates to game coordinates. For example a 1280-wide game on a 640-wide
       // screen gives scaleX = 2.
-      scaleX = (double)gameWidth / (double)_screenWidth;
-      scaleY = (double)gameHeight / (double)_screenHeight;
+      scaleX = (double)gameWidth / _screenWidth;
+      scaleY = (double)gameHeight / _screenHeight;
       if (MainContainer != null)
       {
         MainContainer.W = _screenWidth;

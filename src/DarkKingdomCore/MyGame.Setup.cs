@@ -227,7 +227,7 @@ namespace DarkKingdomCore
         {
             // The button index doubles as the index into spllsList and spellsRchrg, so buttons
             // must stay in the same order as the list.
-            int ind = (cSpells.Children.IndexOf(btn));
+            int ind = cSpells.Children.IndexOf(btn);
             // A spell is castable only when its recharge is exactly zero.
             if (plrs[0].spellsRchrg[ind]==0)
             {
@@ -252,7 +252,7 @@ namespace DarkKingdomCore
         /// <param name="isTouch">Было ли на экран</param>
         public void btnSpell_Focused(Button btn, bool isTouch)
         {
-            int ind = (cSpells.Children.IndexOf(btn));
+            int ind = cSpells.Children.IndexOf(btn);
             Spell sp = spells[plrs[0].spllsList[ind]];
             ShowMoreInfo(sp.Cost, true, new Point(), localize.GetString(sp.Name), localize.GetString(sp.School, sp.Cost.Tier), sp.Description);
         }
@@ -277,9 +277,9 @@ namespace DarkKingdomCore
                         lasttier = spells[plrs[0].spllsList[i]].Cost.Tier;
                     }
                     // numKeys[i] must have at least as many entries as the spell list.
-                    Button m = cSpells.AddChild<Button>(new Button(new System.Action<Button, bool>(this.btnSpell_Clicked), new System.Action<Button, bool>(this.btnSpell_Focused), numKeys[i], i * (60 + 10) + hinterval, 0, 60, 60, 0f, 0.5f, true));
-                    m.AddChild<Picture>(new(new Appearance(sprites["spells_icons"], spells[plrs[0].spllsList[i]].Img), 0, 0, 60, 60));
-                    m.AddChild<Progress>(new Progress(0, 0, 0, 0, 60, 60));
+                    Button btn = cSpells.AddChild(new Button(btnSpell_Clicked, btnSpell_Focused, numKeys[i], i * (60 + 10) + hinterval, 0, 60, 60, 0f, 0.5f, true));
+                    btn.AddChild<Picture>(new(new Appearance(sprites["spells_icons"], spells[plrs[0].spllsList[i]].Img), 0, 0, 60, 60));
+                    btn.AddChild(new Progress(0, 0, 0, 0, 60, 60));
                     // Recharge entries are appended, not reset, so spellsRchrg must be cleared
                     // elsewhere before this call or indices will no longer match the buttons.
                     plrs[0].spellsRchrg.Add(0f);
@@ -330,25 +330,25 @@ namespace DarkKingdomCore
         /// <param name="frm">Новый показываемый экран</param>
         public void RotateCarousel(Frame frm)
         {
-            int par = menuCarousel.IndexOf(frm);
-            if (par > -1) // Экран найден
+            int newPos = menuCarousel.IndexOf(frm);
+            if (newPos > -1) // Экран найден
             {
                 // Moving to a later screen slides the old one left off-screen and the new one in
                 // from the right; an earlier screen reverses both directions.
-                if (par > curCarouselPos)
+                if (newPos > curCarouselPos)
                 {
-                    Frame frm2 = menuCarousel[curCarouselPos];
+                    Frame oldFrm = menuCarousel[curCarouselPos];
                     // The old frame is hidden only when its animation finishes, so both frames are
                     // visible during the slide.
-                    mainAnimator.AddChild<NumberAnimation>(new(0, -400, -2.5f * 20, delegate (float value) { frm2.X = (int)value; }, null, delegate () { frm2.Visible = false; })).Begin();
+                    mainAnimator.AddChild<NumberAnimation>(new(0, -400, -2.5f * 20, delegate (float value) { oldFrm.X = (int)value; }, null, delegate () { oldFrm.Visible = false; })).Begin();
                     frm.Y = 0;
                     frm.Visible = true;
                     mainAnimator.AddChild<NumberAnimation>(new(400, 0, -2.5f * 20, delegate (float value) { frm.X = (int)value; })).Begin();
                 }
-                else if (par < curCarouselPos)
+                else if (newPos < curCarouselPos)
                 {
-                    Frame frm2 = menuCarousel[curCarouselPos];
-                    mainAnimator.AddChild<NumberAnimation>(new(0, 400, 2.5f * 20, delegate (float value) { frm2.X = (int)value; }, null, delegate () { frm2.Visible = false; })).Begin();
+                    Frame oldFrm = menuCarousel[curCarouselPos];
+                    mainAnimator.AddChild<NumberAnimation>(new(0, 400, 2.5f * 20, delegate (float value) { oldFrm.X = (int)value; }, null, delegate () { oldFrm.Visible = false; })).Begin();
                     frm.Y = 0;
                     frm.Visible = true;
                     mainAnimator.AddChild<NumberAnimation>(new(-400, 0, 2.5f * 20, delegate (float value) { frm.X = (int)value; })).Begin();
@@ -369,7 +369,7 @@ namespace DarkKingdomCore
                 }
                 // The position is updated only for frames in the carousel; unknown frames are
                 // ignored.
-                curCarouselPos = par;
+                curCarouselPos = newPos;
             }
         }
 
@@ -487,7 +487,7 @@ namespace DarkKingdomCore
             // The new profile starts with difficulty index 1 and both best-score fields at -1,
             // which the profile screen shows as "-".
             ProfileManager.Instance.All.Add(new(
-                "Новичек".Trim(),
+                "Новичек",
                 0,
                 1,
                 new(),
@@ -678,7 +678,7 @@ namespace DarkKingdomCore
                         hinterval += 7;
                         lasttier = unitPrms[plrs[0].unitsList[i]].Cost.Tier;
                     }
-                    cUnits.AddChild<Button>(new Button(new System.Action<Button, bool>(this.btnUnit_Clicked), new System.Action<Button, bool>(this.btnUnit_Focused), numKeys[i], i * (60 + 5) + hinterval, 0, 60, 60, 0f, 0.5f, true)).AddChild<Picture>(new(unitPrms[plrs[0].unitsList[i]].iconApp, 0, 0, 60, 60));
+                    cUnits.AddChild(new Button(btnUnit_Clicked, btnUnit_Focused, numKeys[i], i * (60 + 5) + hinterval, 0, 60, 60, 0f, 0.5f, true)).AddChild<Picture>(new(unitPrms[plrs[0].unitsList[i]].iconApp, 0, 0, 60, 60));
                     cUnits.W = cUnits.Children.Last().Right;
                 }
                 cUnits.ApplyTheme(defaultTheme); // Применяем тему к кнопкам
@@ -797,10 +797,8 @@ namespace DarkKingdomCore
                 {
                     if (b == "Tower")
                     {
-                        Unit u;
                         // Towers stand a sixth of the screen from the centre, on the owner's side.
-                        u = new Unit(this, gameWidth / 2 - p.moveside * gameWidth / 6, p.moveside, p.id, unitPrms["Tower"]);
-                        units.Add(u);
+                        units.Add(new Unit(this, gameWidth / 2 - p.moveside * gameWidth / 6, p.moveside, p.id, unitPrms["Tower"]));
                     }
                     else
                     {
@@ -869,17 +867,15 @@ namespace DarkKingdomCore
             plrs[0].spllsList = spellsPreGame;
             plrs[0].bonusList.Clear();
             plrs[1].bonusList.Clear();
-            List<string> startBuild = new();
-            startBuild.AddRange(startBuildingsList);
-            plrs[0].bonusList.AddRange(startBuild);
-            plrs[1].bonusList.AddRange(startBuild);
+            plrs[0].bonusList.AddRange(startBuildingsList);
+            plrs[1].bonusList.AddRange(startBuildingsList);
             // Заполняем все списки кнопками юнитов, заклинаний и улучшений
             cUnitsPreGame.Children.Clear();
             foreach (string u in unitsPreGame)
             {
-                cUnitsPreGame.AddChild<Button>(new Button(
-                    new System.Action<Button, bool>(this.btnUnitPreGame_Clicked),
-                    new System.Action<Button, bool>(this.btnUnitPreGame_Focused),
+                cUnitsPreGame.AddChild(new Button(
+                    btnUnitPreGame_Clicked,
+                    btnUnitPreGame_Focused,
                     5, 5, 45, 45, 0f, 0f))
                     .AddChild<Picture>(new(unitPrms[u].iconApp, 0, 0, 45, 45));
             }
@@ -887,9 +883,9 @@ namespace DarkKingdomCore
             cSpellsPreGame.Children.Clear();
             foreach (string s in spellsPreGame)
             {
-                cSpellsPreGame.AddChild<Button>(new Button(
-                    new System.Action<Button, bool>(this.btnSpellsPreGame_Clicked),
-                    new System.Action<Button, bool>(this.btnSpellsPreGame_Focused),
+                cSpellsPreGame.AddChild(new Button(
+                    btnSpellsPreGame_Clicked,
+                    btnSpellsPreGame_Focused,
                     5, 5, 45, 45, 0f, 0f))
                     .AddChild<Picture>(new(new(sprites["spells_icons"], spells[s].Img), 0, 0, 45, 45));
             }
@@ -897,9 +893,9 @@ namespace DarkKingdomCore
             cBuildingsPreGame.Children.Clear();
             foreach (string b in startBuildingsList)
             {
-                cBuildingsPreGame.AddChild<Button>(new Button(
-                    new System.Action<Button, bool>(this.btnBuildingPreGame_Clicked),
-                    new System.Action<Button, bool>(this.btnBuildingPreGame_Focused),
+                cBuildingsPreGame.AddChild(new Button(
+                    btnBuildingPreGame_Clicked,
+                    btnBuildingPreGame_Focused,
                     5, 5, 45, 45, 0f, 0f))
                     .AddChild<Picture>(new(unitPrms[b].iconApp, 0, 0, 45, 45));
             }
@@ -908,9 +904,9 @@ namespace DarkKingdomCore
             cSelectedPreGame.Children.Clear();
             for (int i = 0; i < preGameSlotCnt; i++)
             {
-                cSelectedPreGame.AddChild<Button>(new Button(
-                    new System.Action<Button, bool>(this.btnSelectedPreGame_Clicked),
-                    new System.Action<Button, bool>(this.btnSelectedPreGame_Focused),
+                cSelectedPreGame.AddChild(new Button(
+                    btnSelectedPreGame_Clicked,
+                    btnSelectedPreGame_Focused,
                     5, 5, 45, 45, 0f, 0.5f, true))
                     .AddChild<Picture>(new(defaultTheme.EmptyTexture, 0, 0, 45, 45, 0.5f, 0.5f));
             }
