@@ -1007,7 +1007,7 @@ namespace DarkKingdomCore
             {
                 a[i] = new Appearance(sprites["nineframe"], i);
             }
-            defaultTheme.NineFrameBoderTexture = a;
+            defaultTheme.NineFrameBorderTexture = a;
             defaultTheme.Fonts = Fonts;
 
             backTheme.FrameBackTexture = new Appearance(sprites["empty"], 7);

@@ -210,7 +210,7 @@ namespace MonoInterface
 
         public T AddChild<T>(T child) where T : Animation
         {
-            Children.Add((Animation)child);
+            Children.Add(child);
             return child;
         }
     }
@@ -273,7 +273,7 @@ namespace MonoInterface
 
         public T AddChild<T>(T child) where T : Animation
         {
-            Children.Add((Animation)child);
+            Children.Add(child);
             return child;
         }
     }

@@ -10,7 +10,7 @@ namespace MonoInterface
 
         public T AddChild<T>(T child) where T : Animation
         {
-            Animations.Add((Animation)child);
+            Animations.Add(child);
             return child;
         }
 

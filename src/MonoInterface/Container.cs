@@ -33,7 +33,7 @@ namespace MonoInterface
         public virtual T AddChild<T>(T child) where T : Block
         {
             child.Parent = this;
-            Children.Add((Block)child);
+            Children.Add(child);
             return child;
         }
 

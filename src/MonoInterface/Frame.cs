@@ -19,7 +19,7 @@ namespace MonoInterface
                 // bottom. Borders are 24 px wide and centered on the frame's edge, so they reach
                 // 12 px outside it and are not scaled. Without a nine-slice set, BackTexture or
                 // the theme's frame texture is drawn.
-                if (CurrentTheme.NineFrameBoderTexture != null)
+                if (CurrentTheme.NineFrameBorderTexture != null)
                 {
                     int top = 12;
                     int bottom = 12;
@@ -46,24 +46,24 @@ namespace MonoInterface
                     }
 
                     if (TopBorder && LeftBorder)
-                        CurrentTheme.NineFrameBoderTexture[0].Draw(sb, FinalX - 12, FinalY - 12, 24, 24, parentAlpha: parentAlpha * Alpha);
+                        CurrentTheme.NineFrameBorderTexture[0].Draw(sb, FinalX - 12, FinalY - 12, 24, 24, parentAlpha: parentAlpha * Alpha);
                     if (TopBorder)
-                        CurrentTheme.NineFrameBoderTexture[1].Draw(sb, FinalX + left, FinalY - 12, FinalW - left - right, 24, parentAlpha: parentAlpha * Alpha);
+                        CurrentTheme.NineFrameBorderTexture[1].Draw(sb, FinalX + left, FinalY - 12, FinalW - left - right, 24, parentAlpha: parentAlpha * Alpha);
                     if (TopBorder && RightBorder)
-                        CurrentTheme.NineFrameBoderTexture[2].Draw(sb, FinalX + FinalW - 12, FinalY - 12, 24, 24, parentAlpha: parentAlpha * Alpha);
+                        CurrentTheme.NineFrameBorderTexture[2].Draw(sb, FinalX + FinalW - 12, FinalY - 12, 24, 24, parentAlpha: parentAlpha * Alpha);
 
                     if (LeftBorder)
-                        CurrentTheme.NineFrameBoderTexture[3].Draw(sb, FinalX - 12, FinalY + top, 24, FinalH - bottom - top, parentAlpha: parentAlpha * Alpha);
-                    CurrentTheme.NineFrameBoderTexture[4].Draw(sb, FinalX + left, FinalY + top, FinalW - left - right, FinalH - bottom - top, parentAlpha: parentAlpha * Alpha);
+                        CurrentTheme.NineFrameBorderTexture[3].Draw(sb, FinalX - 12, FinalY + top, 24, FinalH - bottom - top, parentAlpha: parentAlpha * Alpha);
+                    CurrentTheme.NineFrameBorderTexture[4].Draw(sb, FinalX + left, FinalY + top, FinalW - left - right, FinalH - bottom - top, parentAlpha: parentAlpha * Alpha);
                     if (RightBorder)
-                        CurrentTheme.NineFrameBoderTexture[5].Draw(sb, FinalX + FinalW - 12, FinalY + top, 24, FinalH - bottom - top, parentAlpha: parentAlpha * Alpha);
+                        CurrentTheme.NineFrameBorderTexture[5].Draw(sb, FinalX + FinalW - 12, FinalY + top, 24, FinalH - bottom - top, parentAlpha: parentAlpha * Alpha);
 
                     if (BottomBorder && LeftBorder)
-                        CurrentTheme.NineFrameBoderTexture[6].Draw(sb, FinalX - 12, FinalY + FinalH - 12, 24, 24, parentAlpha: parentAlpha * Alpha);
+                        CurrentTheme.NineFrameBorderTexture[6].Draw(sb, FinalX - 12, FinalY + FinalH - 12, 24, 24, parentAlpha: parentAlpha * Alpha);
                     if (BottomBorder)
-                        CurrentTheme.NineFrameBoderTexture[7].Draw(sb, FinalX + left, FinalY + FinalH - 12, FinalW - left - right, 24, parentAlpha: parentAlpha * Alpha);
+                        CurrentTheme.NineFrameBorderTexture[7].Draw(sb, FinalX + left, FinalY + FinalH - 12, FinalW - left - right, 24, parentAlpha: parentAlpha * Alpha);
                     if (BottomBorder && RightBorder)
-                        CurrentTheme.NineFrameBoderTexture[8].Draw(sb, FinalX + FinalW - 12, FinalY + FinalH - 12, 24, 24, parentAlpha: parentAlpha * Alpha);
+                        CurrentTheme.NineFrameBorderTexture[8].Draw(sb, FinalX + FinalW - 12, FinalY + FinalH - 12, 24, 24, parentAlpha: parentAlpha * Alpha);
                 } else
                 {
                     (BackTexture ?? CurrentTheme.FrameBackTexture).Draw(sb, FinalX, FinalY, FinalW, FinalH, parentAlpha: parentAlpha * Alpha);

@@ -40,7 +40,7 @@ namespace MonoInterface
             {
                 if (FinalFont.MeasureString(currentString + " " + words[i]).X > W && i > 0)
                 {
-                    this.AddChild<Label>(new Label(currentString, Size, TextColor, 0, y * lineHeight, horAlign: Alignment.X, 0f, true));
+                    AddChild(new Label(currentString, Size, TextColor, 0, y * lineHeight, horAlign: Alignment.X, 0f, true));
                     y++;
                     currentString = words[i] + " ";
                 } else
@@ -49,7 +49,7 @@ namespace MonoInterface
                 }
             }
 
-            this.AddChild<Label>(new Label(currentString.Trim(), Size, TextColor, 0, y * lineHeight, horAlign: Alignment.X, 0f, true));
+            AddChild(new Label(currentString.Trim(), Size, TextColor, 0, y * lineHeight, horAlign: Alignment.X, 0f, true));
             y++;
             // The height fits the lines, e.g. 3 lines at 20 px give 60.
             H = y * lineHeight;

@@ -30,7 +30,7 @@ namespace MonoInterface
 			// Full opacity keeps Color.White; otherwise a white tint premultiplied by the alpha, as
 			// SpriteBatch's default blending expects.
 			Color color = alpha == 1 ? Color.White : Color.White * alpha;
-			sb.Draw(Texture, new Microsoft.Xna.Framework.Vector2(x, y), RectFromIndex(ind), color, 0, Vector2.Zero, 1, effect, 0);
+			sb.Draw(Texture, new Vector2(x, y), RectFromIndex(ind), color, 0, Vector2.Zero, 1, effect, 0);
 		}
 
 		public void Draw(int ind, int x, int y, int w, int h, SpriteBatch sb,

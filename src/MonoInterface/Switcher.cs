@@ -81,10 +81,10 @@ namespace MonoInterface
 
 			// The count is the longer of pictures and titles; Descriptions is not counted and must
 			// be at least that long when present.
-			int z = pictures != null ? pictures.Length : 0;
-			int y1 = titles != null ? titles.Length : 0;
+			int picturesCount = pictures != null ? pictures.Length : 0;
+			int titlesCount = titles != null ? titles.Length : 0;
 
-			int count = z > y1 ? z : y1;
+			int count = picturesCount > titlesCount ? picturesCount : titlesCount;
 			ItemsCount = count;
 			// Runs before ApplyTheme, so the controls are still null and only the index is wrapped
 			// here.
@@ -199,17 +199,17 @@ namespace MonoInterface
 			{
 				// Both arrow buttons are created on every call, so applying a theme twice adds
 				// duplicate buttons and controls.
-				var cnt3 = AddChild(new Button(btnLeftClicked, Keys.Left, 0, 0, 45, 30, 0, 0.5f));
-				cnt3.AddChild(new Picture(CurrentTheme.SwitcherButtonLeftTexture, 0, 0, 45, 45, 0.5f, 0.5f));
+				var btnLeft = AddChild(new Button(btnLeftClicked, Keys.Left, 0, 0, 45, 30, 0, 0.5f));
+				btnLeft.AddChild(new Picture(CurrentTheme.SwitcherButtonLeftTexture, 0, 0, 45, 45, 0.5f, 0.5f));
 
 				// The button background is the theme's empty texture, so only the arrow picture
 				// shows.
-				cnt3.BackTexture = currentTheme.EmptyTexture;
+				btnLeft.BackTexture = currentTheme.EmptyTexture;
 			}
 			{
-				var cnt4 = AddChild(new Button(btnRightClicked, Keys.Right, 0, 0, 45, 30, 1, 0.5f));
-				cnt4.AddChild(new Picture(CurrentTheme.SwitcherButtonRightTexture, 0, 0, 45, 45, 0.5f, 0.5f));
-				cnt4.BackTexture = currentTheme.EmptyTexture;
+				var btnRight = AddChild(new Button(btnRightClicked, Keys.Right, 0, 0, 45, 30, 1, 0.5f));
+				btnRight.AddChild(new Picture(CurrentTheme.SwitcherButtonRightTexture, 0, 0, 45, 45, 0.5f, 0.5f));
+				btnRight.BackTexture = currentTheme.EmptyTexture;
 			}
 
 			if (Pictures != null)

@@ -31,7 +31,7 @@ namespace MonoInterface.Themes
 		public Color SwitcherDescriptionColor { get; set; }
 
 
-		public Appearance[] NineFrameBoderTexture { get; set; }
+		public Appearance[] NineFrameBorderTexture { get; set; }
 		public Appearance[] NineSliceButtonBackTexture { get; set; }
 
 		/// <summary>
