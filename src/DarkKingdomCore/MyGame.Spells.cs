@@ -12,17 +12,17 @@ namespace DarkKingdomCore
         Frame? frmSettings { get; set; }
         Switcher? resSwitcherFrmSettings { get; set; }
 
-        #region Purchances
+        #region Purchases
 
         public void Buy(string prch)
         {
             // Refund rule: crystals are deducted only when the purchase actually grants something.
-            // Each case below sets add_crystals when nothing is left to grant, and the deduction
+            // Each case below sets skipCharge when nothing is left to grant, and the deduction
             // at the end is skipped. An unknown purchase name matches no case and is still
             // charged.
             if(ProfileManager.Instance.All[curProfile].crystals >= purchases[prch].crystals)
             {
-                bool add_crystals = false;
+                bool skipCharge = false;
                 switch(purchases[prch].name)
                 {
                     case "Buster1T":
@@ -65,8 +65,8 @@ namespace DarkKingdomCore
                         else
                         {
                             // An empty pool means every eligible unit is already owned or
-                            // unlocked. Setting add_crystals skips the charge.
-                            add_crystals = true;
+                            // unlocked. Setting skipCharge skips the charge.
+                            skipCharge = true;
                         }
                         break;
                     
@@ -102,7 +102,7 @@ namespace DarkKingdomCore
                         }
                         else
                         {
-                            add_crystals = true;
+                            skipCharge = true;
                         }
                         break;
                     case "Buster3T":
@@ -123,28 +123,28 @@ namespace DarkKingdomCore
                         }
                         else
                         {
-                            add_crystals = true;
+                            skipCharge = true;
                         }
                         break;
                     
                     case "Herobuster":
-                        List<string> listHerbo = new List<string>();
+                        List<string> listHeroes = new List<string>();
                         foreach (string unt in AllUntsList)
                         {
                             // Heroic units of any tier are eligible here. Tier is not checked.
                             if (unitPrms[unt].isHeroic && !ProfileManager.Instance.All[curProfile].units.Contains(unt) && !unlockedUnits.Contains(unt))
                             {
-                                listHerbo.Add(unt);
+                                listHeroes.Add(unt);
                             }
                         }
-                        if (listHerbo.Count > 0)
+                        if (listHeroes.Count > 0)
                         {
-                            unlockedUnits.Add(listHerbo[rnd.Next(listHerbo.Count)]);
+                            unlockedUnits.Add(listHeroes[rnd.Next(listHeroes.Count)]);
 
                         }
                         else
                         {
-                            add_crystals = true;
+                            skipCharge = true;
                         }
                         break;
                     
@@ -157,16 +157,16 @@ namespace DarkKingdomCore
                         }
                         else
                         {
-                            add_crystals = true;
+                            skipCharge = true;
                         }
                         break;
                 }
-                if (!add_crystals)
+                if (!skipCharge)
                 {
                     ProfileManager.Instance.All[curProfile].crystals -= purchases[prch].crystals;
                     // Only reached on a charged purchase, so a refused purchase never unlocks this
                     // achievement.
-                    UnlockAchiviement("Firstpurchase");
+                    UnlockAchievement("Firstpurchase");
                 }
             }
         }
@@ -413,20 +413,20 @@ namespace DarkKingdomCore
                         break;
 
                     case "Polymorph":
-                        List<string> toSel8 = new List<string>();
-                        foreach(UnitParameters un8 in unitPrms.Values)
+                        List<string> forms = new List<string>();
+                        foreach(UnitParameters prm in unitPrms.Values)
                         {
                             // The replacement is a non-special unit of the same tier that still
                             // fits the owner's limit.
-                            if(!un8.special && un8.Cost.Tier ==  un.parameters.Cost.Tier && plrs[un.owner].CheckForLimit(un8.Name))
+                            if(!prm.special && prm.Cost.Tier ==  un.parameters.Cost.Tier && plrs[un.owner].CheckForLimit(prm.Name))
                             {
-                                toSel8.Add(un8.Name);
+                                forms.Add(prm.Name);
                             }
                         }
-                        if (toSel8.Count > 0)
+                        if (forms.Count > 0)
                         {
-                            int rand = rnd.Next(0, toSel8.Count);
-                            un.SetParams(unitPrms[toSel8[rand]], true);
+                            int rand = rnd.Next(0, forms.Count);
+                            un.SetParams(unitPrms[forms[rand]], true);
                             // Clears state that belonged to the old form, so the new form does not
                             // inherit the purification, take-off or landing flags.
                             un.purified = false;
@@ -445,11 +445,11 @@ namespace DarkKingdomCore
                         // target is still killed and the cast still counts.
                         Kill(un);
                         List<string> toBorn = new List<string>();
-                        foreach(UnitParameters un9 in unitPrms.Values)
+                        foreach(UnitParameters prm in unitPrms.Values)
                         {
-                            if (!un9.special && un9.Cost.Tier == un.parameters.Cost.Tier && un9.AbsContains("Undead") && plrs[0].CheckForLimit(un9.Name))
+                            if (!prm.special && prm.Cost.Tier == un.parameters.Cost.Tier && prm.AbsContains("Undead") && plrs[0].CheckForLimit(prm.Name))
                             {
-                                toBorn.Add(un9.Name);
+                                toBorn.Add(prm.Name);
                             }
                         }
                         if (toBorn.Count > 0)
@@ -466,20 +466,20 @@ namespace DarkKingdomCore
                         break;
 
                     case "Transmutation":
-                        List<string> toSel9 = new List<string>();
-                        foreach (UnitParameters un9 in unitPrms.Values)
+                        List<string> upgrades = new List<string>();
+                        foreach (UnitParameters prm in unitPrms.Values)
                         {
                             // Upgrades the unit to a random unit of the same race one tier higher,
                             // checked against player 0's limit.
-                            if (!un9.special && un9.Cost.Tier == un.parameters.Cost.Tier +1 && un9.Race ==  un.parameters.Race && plrs[0].CheckForLimit(un9.Name))
+                            if (!prm.special && prm.Cost.Tier == un.parameters.Cost.Tier +1 && prm.Race ==  un.parameters.Race && plrs[0].CheckForLimit(prm.Name))
                             {
-                                toSel9.Add(un9.Name);
+                                upgrades.Add(prm.Name);
                             }
                         }
-                        if (toSel9.Count > 0)
+                        if (upgrades.Count > 0)
                         {
-                            int rand = rnd.Next(0, toSel9.Count);
-                            un.SetParams(unitPrms[toSel9[rand]], false);
+                            int rand = rnd.Next(0, upgrades.Count);
+                            un.SetParams(unitPrms[upgrades[rand]], false);
                             // SetParams is called with false here, and hp is clamped down when the
                             // new maximum is lower than the unit's current hp.
                             if (un.hp > un.parameters.maxhp)
@@ -541,111 +541,111 @@ namespace DarkKingdomCore
             switch (name)
             {
                 case "Earthquake":
-                    foreach(Unit un1 in units)
+                    foreach(Unit un in units)
                     {
-                        if (un1.parameters.isBuilding && !un1.AbsContains("Spellproof"))
+                        if (un.parameters.isBuilding && !un.AbsContains("Spellproof"))
                         {
                             // Damage is 250..500 to every building that is not spell-proof, on
                             // both sides.
-                            Harm(un1, rnd.Next(250, 501), true, EffectType.Bad);
+                            Harm(un, rnd.Next(250, 501), true, EffectType.Bad);
                         }
                     }
                     break;
 
                 case "Mana_blast":
-                    foreach(Unit un2 in units)
+                    foreach(Unit un in units)
                     {
-                        if (un2.AbsContains("Mage") && !un2.AbsContains("Spellproof"))
+                        if (un.AbsContains("Mage") && !un.AbsContains("Spellproof"))
                         {
-                            Explode(un2, true);
-                            if (un2.parameters.Armor != "None")
+                            Explode(un, true);
+                            if (un.parameters.Armor != "None")
                             {
-                                un2.parameters.Armor = "None";
+                                un.parameters.Armor = "None";
                             }
                         }
                     }
                     break;
 
                 case "Storm":
-                    foreach(Unit un3 in units)
+                    foreach(Unit un in units)
                     {
                         // Storm hits only non-building flying units that are not owned by player
                         // 0, and forces them to land.
-                        if(un3.owner !=0 && !un3.parameters.isBuilding && un3.parameters.moveType == UnitMoveType.FlyingMT && !un3.AbsContains("Spellproof"))
+                        if(un.owner !=0 && !un.parameters.isBuilding && un.parameters.moveType == UnitMoveType.FlyingMT && !un.AbsContains("Spellproof"))
                         {
-                            Harm(un3, rnd.Next(70, 101), false, EffectType.Bad);
-                            un3.landing = true;
+                            Harm(un, rnd.Next(70, 101), false, EffectType.Bad);
+                            un.landing = true;
                         }
                     }
                     break;
 
                 case "Mass_polymorph":
-                    List<string> toSel8 = new List<string>();
-                    foreach (Unit un4 in units)
+                    List<string> forms = new List<string>();
+                    foreach (Unit un in units)
                     {
-                        if (!un4.parameters.isBuilding && !un4.AbsContains("Spellproof"))
+                        if (!un.parameters.isBuilding && !un.AbsContains("Spellproof"))
                         {
                             // The same candidate list is reused for each unit, so it is cleared
                             // before being rebuilt for that unit's tier and owner.
-                            toSel8.Clear();
-                            foreach (UnitParameters un8 in unitPrms.Values)
+                            forms.Clear();
+                            foreach (UnitParameters prm in unitPrms.Values)
                             {
-                                if (!un8.special && un8.Cost.Tier == un4.parameters.Cost.Tier && plrs[un4.owner].CheckForLimit(un8.Name))
+                                if (!prm.special && prm.Cost.Tier == un.parameters.Cost.Tier && plrs[un.owner].CheckForLimit(prm.Name))
                                 {
-                                    toSel8.Add(un8.Name);
+                                    forms.Add(prm.Name);
                                 }
                             }
-                            if (toSel8.Count > 0)
+                            if (forms.Count > 0)
                             {
-                                int rand = rnd.Next(0, toSel8.Count);
-                                un4.SetParams(unitPrms[toSel8[rand]], true);
-                                un4.purified = false;
-                                un4.takedOff = false;
-                                un4.landing = false;
+                                int rand = rnd.Next(0, forms.Count);
+                                un.SetParams(unitPrms[forms[rand]], true);
+                                un.purified = false;
+                                un.takedOff = false;
+                                un.landing = false;
                             }
                         }
                     }
                     break;
 
                 case "Jackpot":
-                    List<string> prd = new List<string>();
-                    foreach (string prds in spells.Keys)
+                    List<string> allSpells = new List<string>();
+                    foreach (string spell in spells.Keys)
                     {
-                        prd.Add(prds);
+                        allSpells.Add(spell);
                     }
                     // Rerolls player 0's spell set from every known spell while keeping the same
                     // number of slots. updateSpells flags the spell buttons for a rebuild.
-                    plrs[0].spllsList = RandomizeSpells(plrs[0].spllsList.Count, prd);
+                    plrs[0].spllsList = RandomizeSpells(plrs[0].spllsList.Count, allSpells);
                     updateSpells = true;
                     break;
 
                 case "Arrowrain":
-                    foreach(Unit un5 in units)
+                    foreach(Unit un in units)
                     {
-                        if(un5.owner == 1 && un5.parameters.Name != plrs[1].hero)
+                        if(un.owner == 1 && un.parameters.Name != plrs[1].hero)
                         {
                             // One arrow is aimed at each enemy unit except the enemy hero. Damage
                             // scales with player 0's uCount, for example 3 × 5..10 = 15..30.
-                            ammos.Add(new Ammo(0, Ammo.AmmoType.Arrow, -us2, hor, null, un5, plrs[0].uCount * rnd.Next(5,11), false, false,7200, false));
+                            ammos.Add(new Ammo(0, Ammo.AmmoType.Arrow, -us2, hor, null, un, plrs[0].uCount * rnd.Next(5,11), false, false,7200, false));
                         }
                     }
                     break;
 
                 case "Poison_wave":
-                    foreach(Unit un6 in units)
+                    foreach(Unit un in units)
                     {
-                        if (!un6.AbsContains("Spellproof") && un6.AbsContains("Poison"))
+                        if (!un.AbsContains("Spellproof") && un.AbsContains("Poison"))
                         {
-                            un6.RemoveAbil("Poison");
-                            if(un6.owner == 0)
+                            un.RemoveAbil("Poison");
+                            if(un.owner == 0)
                             {
                                 // Poison_wave cleanses poison on both sides, then heals player 0's
                                 // units by 70..100 and harms player 1's by the same range.
-                                Heal(un6, rnd.Next(70, 101), false);
+                                Heal(un, rnd.Next(70, 101), false);
                             }
-                            else if(un6.owner == 1)
+                            else if(un.owner == 1)
                             {
-                                Harm(un6, rnd.Next(70,101), true, EffectType.Poison);
+                                Harm(un, rnd.Next(70,101), true, EffectType.Poison);
                             }
                         }
                     }

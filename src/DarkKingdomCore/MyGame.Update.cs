@@ -930,10 +930,10 @@ namespace DarkKingdomCore
             {
                 if (gState == GameState.Win)
                 {
-                    UnlockAchiviement("Startpath");
+                    UnlockAchievement("Startpath");
                     if (plrs[0].statDeaths == 0)
                     {
-                        UnlockAchiviement("Gentleleader");
+                        UnlockAchievement("Gentleleader");
                     }
                     if (conds[ProfileManager.Instance.All[curProfile].difficult].name == "Hard")
                     {
@@ -956,7 +956,7 @@ namespace DarkKingdomCore
                     // Truemage is granted for winning with an empty unit list.
                     if (plrs[0].unitsList.Count == 0) 
                     {
-                        UnlockAchiviement("Truemage");
+                        UnlockAchievement("Truemage");
                     }
                 }
 
@@ -990,7 +990,7 @@ namespace DarkKingdomCore
         /// An achievement is queued only if the profile lacks it and it is not already queued, so
         /// repeated calls add nothing.
         /// </summary>
-        public void UnlockAchiviement(string achiv)
+        public void UnlockAchievement(string achiv)
         {
             if (!ProfileManager.Instance.All[curProfile].achivs.ContainsKey(achiv) && !unlockedAchivs.Contains(achiv))
             {
