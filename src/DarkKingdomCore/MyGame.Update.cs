@@ -270,17 +270,17 @@ namespace DarkKingdomCore
                     am.lifetime--;
                     if (am.target != null)
                     {
-                        // nvx is the number of frames the shot needs to cover the horizontal gap
+                        // framesToTarget is the number of frames the shot needs to cover the horizontal gap
                         // to the target at speed vx. For example, a gap of 100 with vx 5 gives 20
                         // frames.
-                        float nvx = (am.target.x - am.x) / am.vx;
-                        if (nvx != 0)
+                        float framesToTarget = (am.target.x - am.x) / am.vx;
+                        if (framesToTarget != 0)
                         {
                             // vy is recomputed every frame, so a homing shot lands 15 px below the
                             // target's top even if the target moves. It solves y + vy·n + ay·n²/2
-                            // = aim for n = nvx. Example: aim 40 above the shot, n = 20 and ay =
+                            // = aim for n = framesToTarget. Example: aim 40 above the shot, n = 20 and ay =
                             // 0.2 give vy = -40/20 - 0.2·20/2 = -4.
-                            am.vy = ((hor + am.target.parameters.rect.Top + 15) - am.y) / nvx - am.ay * nvx / 2;
+                            am.vy = ((hor + am.target.parameters.rect.Top + 15) - am.y) / framesToTarget - am.ay * framesToTarget / 2;
                         }
                         else
                         {
@@ -518,22 +518,22 @@ namespace DarkKingdomCore
             }
             cBattleParameters.Visible = true;
             Color attackDmgClr = Color.Black;
-            Attack attK = up.Attack;
-            long attR = up.Attack.Range;
-            string attS = localize.GetString($"AttackSpeed{up.Attack.Speed}");
+            Attack attack = up.Attack;
+            long range = up.Attack.Range;
+            string attackSpeed = localize.GetString($"AttackSpeed{up.Attack.Speed}");
             if (unt != null)
             {
-                attK += unt.atkMod;
-                attR += unt.atkMod.Range;
+                attack += unt.atkMod;
+                range += unt.atkMod.Range;
                 if (up.Attack.MaxDamage > 0)
                 {
                     // Colouring compares modified attack with the base stats only when the unit
                     // has a positive base damage.
-                    if (attK.MinDamage > unitPrms[up.Name].Attack.MinDamage || attK.MaxDamage > unitPrms[up.Name].Attack.MaxDamage || attR > unitPrms[up.Name].Attack.Range)
+                    if (attack.MinDamage > unitPrms[up.Name].Attack.MinDamage || attack.MaxDamage > unitPrms[up.Name].Attack.MaxDamage || range > unitPrms[up.Name].Attack.Range)
                     {
                         attackDmgClr = Color.DarkBlue;
                     }
-                    else if (attK.MinDamage < unitPrms[up.Name].Attack.MinDamage || attK.MaxDamage < unitPrms[up.Name].Attack.MaxDamage || attR < unitPrms[up.Name].Attack.Range)
+                    else if (attack.MinDamage < unitPrms[up.Name].Attack.MinDamage || attack.MaxDamage < unitPrms[up.Name].Attack.MaxDamage || range < unitPrms[up.Name].Attack.Range)
                     {
                         attackDmgClr = Color.DarkViolet;
                     }
@@ -549,11 +549,11 @@ namespace DarkKingdomCore
                 {
                     if (up.Attack.Range > 100)
                     {
-                        lblAttackBasicParams.Text = $"{attK.MinDamage}-{attK.MaxDamage}, дальность ∞, {attS}";
+                        lblAttackBasicParams.Text = $"{attack.MinDamage}-{attack.MaxDamage}, дальность ∞, {attackSpeed}";
                     }
                     else
                     {
-                        lblAttackBasicParams.Text = $"{attK.MinDamage}-{attK.MaxDamage}, дальность {attR}, {attS}";
+                        lblAttackBasicParams.Text = $"{attack.MinDamage}-{attack.MaxDamage}, дальность {range}, {attackSpeed}";
                     }
                 }
                 else
@@ -566,7 +566,7 @@ namespace DarkKingdomCore
                 pctAttackBasicParams.spriteRef = new Appearance(sprites["small_icons"], 1);
                 if (up.Attack.MaxDamage > 0)
                 {
-                    lblAttackBasicParams.Text = $"{attK.MinDamage}-{attK.MaxDamage}, {attS}";
+                    lblAttackBasicParams.Text = $"{attack.MinDamage}-{attack.MaxDamage}, {attackSpeed}";
                 }
                 else if(up.Attack.MaxDamage == 0)
                 {
@@ -635,7 +635,7 @@ namespace DarkKingdomCore
             {
                 lblsBasicParams[2].TextColor = Color.Black;
             }
-            int curcnt = 0;
+            int shownCount = 0;
             int cury = cBattleParameters.Bottom;
             // There are six ability labels (indices 0 to 5), so a unit may show at most six
             // non-hidden abilities. Labels are stacked 5 px apart below the battle parameters.
@@ -664,9 +664,9 @@ namespace DarkKingdomCore
                     }
                     if (abl.condition == "")
                     {
-                        lblsAbils[curcnt].Text = "• " + string.Format(localize.GetString(abl.name), abl.value, abl.value);
-                        lblsAbils[curcnt].TextColor = color;
-                        lblsAbils[curcnt].Visible = true;
+                        lblsAbils[shownCount].Text = "• " + string.Format(localize.GetString(abl.name), abl.value, abl.value);
+                        lblsAbils[shownCount].TextColor = color;
+                        lblsAbils[shownCount].Visible = true;
                     }
                     else
                     {
@@ -683,12 +683,12 @@ namespace DarkKingdomCore
                         }
                         UnitParameters? uP = GetUnitParametersFromID(abl.value);
                         string uName = uP.HasValue ? localize.GetString(uP.Value.Name) : "";
-                        lblsAbils[curcnt].Text = "• " + string.Format(localize.GetString(abl.condition), abl.condnum, GetEnding(abl.condnum)) + " " + string.Format(localize.GetString(abl.name), abl.value, uName);
-                        lblsAbils[curcnt].TextColor = color;
-                        lblsAbils[curcnt].Visible = true;
+                        lblsAbils[shownCount].Text = "• " + string.Format(localize.GetString(abl.condition), abl.condnum, GetEnding(abl.condnum)) + " " + string.Format(localize.GetString(abl.name), abl.value, uName);
+                        lblsAbils[shownCount].TextColor = color;
+                        lblsAbils[shownCount].Visible = true;
                     }
-                    lblsAbils[curcnt].Y = cury + 5;
-                    cury = lblsAbils[curcnt].Bottom;
+                    lblsAbils[shownCount].Y = cury + 5;
+                    cury = lblsAbils[shownCount].Bottom;
                     // A completed Mage, Shooter or Arbalester ability replaces the attack icon.
                     if (abl.condCompleted)
                     {
@@ -705,10 +705,10 @@ namespace DarkKingdomCore
                             pctAttackBasicParams.spriteRef = new Appearance(sprites["small_icons"], 18);
                         }
                     }
-                    curcnt++;
+                    shownCount++;
                 }
             }
-            for (int i = curcnt; i <= 5; i++)
+            for (int i = shownCount; i <= 5; i++)
             {
                 lblsAbils[i].Visible = false;
             }
@@ -857,15 +857,15 @@ namespace DarkKingdomCore
 
         public void AddCustomRace(string name)
         {
-            string name2 = localize.GetString(name);
+            string nick = localize.GetString(name);
             string desc;
-            // The colour index is 10 plus the last character of the name, so the name must end in
-            // a digit or int.Parse throws. Example: "Custom2" gives 12. A duplicate name makes Add
+            // The race icon is 10 plus the last character of the name, so the name must end in a
+            // digit or int.Parse throws. Example: "Custom2" gives 12. A duplicate name makes Add
             // throw.
-            int clr = 10 + int.Parse(name[name.Length - 1].ToString());
+            int symb = 10 + int.Parse(name[name.Length - 1].ToString());
             desc = "Сделано своими руками";
-            bool dsbl = false;
-            RaceManager.Instance.All.Add(name,new Race(name, desc, name2, clr, dsbl, true, false, false) );
+            bool noAI = false;
+            RaceManager.Instance.All.Add(name,new Race(name, desc, nick, symb, noAI, true, false, false) );
             OrderRaces();
         }
 
@@ -876,8 +876,8 @@ namespace DarkKingdomCore
         /// </summary>
         public void OrderRaces()
         {
-            Dictionary<string, Race> nr = new Dictionary<string, Race>();
-            nr.Add("Random", new Race("Random", "Случайный выбор фракции", localize.GetString("Random"), 4, false, false, false, false));
+            Dictionary<string, Race> ordered = new Dictionary<string, Race>();
+            ordered.Add("Random", new Race("Random", "Случайный выбор фракции", localize.GetString("Random"), 4, false, false, false, false));
             // Without any profile, no custom slot limit is known, so custom factions are left out.
             if (ProfileManager.Instance.All.Count > 0)
             {
@@ -885,7 +885,7 @@ namespace DarkKingdomCore
                 {
                     if (RaceManager.Instance.All.ContainsKey($"Custom{i}"))
                     {
-                        nr.Add($"Custom{i}", RaceManager.Instance.All[$"Custom{i}"]);
+                        ordered.Add($"Custom{i}", RaceManager.Instance.All[$"Custom{i}"]);
                     }
                 }
             }
@@ -893,10 +893,10 @@ namespace DarkKingdomCore
             {
                 if (!race.custom && race.name != "Random")
                 {
-                    nr.Add(race.name, race);
+                    ordered.Add(race.name, race);
                 }
             }
-            RaceManager.Instance.All = nr;
+            RaceManager.Instance.All = ordered;
         }
 
         public void SaveCurrentEdRace()

@@ -60,7 +60,7 @@ namespace DarkKingdomCore
         float deltay;
         List<string> races1;
         List<string> races2;
-        bool ispllmod;
+        bool _inSpellMode;
         List<Frame> menuCarousel = new List<Frame>();
         int curCarouselPos;
         TaskCompletionSource<bool> taskConfirm;
@@ -696,16 +696,16 @@ namespace DarkKingdomCore
             if (!u.parameters.isBuilding)
             {
 
-                bool imp;
+                bool reacted;
                 foreach (var unt in units)
                 {
-                    imp = false;
+                    reacted = false;
                     if (unt != u)
                     {
                         if (unt.AbsContains("Death_reaper"))
                         {
                             unt.Attack += unt.abils["Death_reaper"].value;
-                            imp = true;
+                            reacted = true;
                         }
                         foreach (var a in unt.abils.Values)
                         {
@@ -720,7 +720,7 @@ namespace DarkKingdomCore
                                     a.condition = "";
                                     a.condCompleted = true;
                                 }
-                                imp = true;
+                                reacted = true;
                             }
                         }
 
@@ -741,18 +741,18 @@ namespace DarkKingdomCore
                                 }
                                 if (creatures.Count > 0)
                                 {
-                                    var bu = new Unit(this, unt.x + unt.moveside, unt.moveside, unt.owner, unitPrms[creatures[rnd.Next(0, creatures.Count)]]);                                   
-                                    bu.hp = rnd.Next(70, 101);
-                                    Harm(unt, bu.hp, true, EffectType.Bad);
+                                    var ghost = new Unit(this, unt.x + unt.moveside, unt.moveside, unt.owner, unitPrms[creatures[rnd.Next(0, creatures.Count)]]);                                   
+                                    ghost.hp = rnd.Next(70, 101);
+                                    Harm(unt, ghost.hp, true, EffectType.Bad);
                                     // New units go into bornList rather than units, because units
                                     // is being iterated here.
-                                    bornList.Add(bu);
-                                    imp = true;
+                                    bornList.Add(ghost);
+                                    reacted = true;
                                 }
                             }
 
                         }
-                        if (imp)
+                        if (reacted)
                         {
                             ShowInfoPar("Смерть!", goodAbilClr, unt.x, hor + unt.parameters.rect.Top, true, false);
                         }   
@@ -816,17 +816,17 @@ namespace DarkKingdomCore
                             plrs[unt.owner].victimcount += 1;
                             if (plrs[unt.owner].victimcount>=13)
                             {
-                                    var mnstr = new List<string>();
+                                    var monsters = new List<string>();
                                     foreach (var prms in unitPrms.Values)
                                     {
                                         if (prms.Subrace == "Monster")
                                         {
-                                            mnstr.Add(prms.Name);
+                                            monsters.Add(prms.Name);
                                         }
                                     }                                
                                 // This assumes at least one Monster subrace exists. An empty list
                                 // makes rnd.Next(0) return 0 and the index throws.
-                                bornList.Add(new Unit(this, u.x, unt.moveside, unt.owner, unitPrms[mnstr[rnd.Next(mnstr.Count)]]));
+                                bornList.Add(new Unit(this, u.x, unt.moveside, unt.owner, unitPrms[monsters[rnd.Next(monsters.Count)]]));
                                 plrs[unt.owner].victimcount -= 13;
                                 ShowInfoPar("Вызван!", goodAbilClr, u.x, hor + u.parameters.rect.Top, true, false);
                             }
@@ -847,15 +847,15 @@ namespace DarkKingdomCore
                 plrs[u.owner].victimcount += 1;
                 if (plrs[u.owner].victimcount >= 13)
                 {
-                    var mnstr = new List<string>();
+                    var monsters = new List<string>();
                     foreach (var prms in unitPrms.Values)
                     {
                         if (prms.Subrace == "Monster")
                         {
-                            mnstr.Add(prms.Name);
+                            monsters.Add(prms.Name);
                         }
                     }
-                    bornList.Add(new Unit(this, u.x, u.moveside, u.owner, unitPrms[mnstr[rnd.Next(mnstr.Count)]]));
+                    bornList.Add(new Unit(this, u.x, u.moveside, u.owner, unitPrms[monsters[rnd.Next(monsters.Count)]]));
                     plrs[u.owner].victimcount -= 13;
                     ShowInfoPar("Вызван!", goodAbilClr, u.x, hor + u.parameters.rect.Top, true, false);
                 }
@@ -900,37 +900,36 @@ namespace DarkKingdomCore
             }
             if (!u.AbsContains("Bodyless"))
             {
-                // Corpses last 7200 for units. Buildings use -1 for anim, giving their ruins that
-                // duration instead.
-                int anim = 7200;
+                // Corpses last 7200 ticks for units. Buildings use -1, so their ruins stay for good.
+                int corpseLifetime = 7200;
                 if (u.parameters.isBuilding)
-                    anim = -1;
-                var fl2 = sprites[u.parameters.spriteName].Ranges["Corpse"].Item2;
-                pars.Add(new ImageParticle(new Appearance(sprites[u.parameters.spriteName], fl2), u.x + u.parameters.imgx - us2, hor + u.parameters.rect.Bottom-30+2, 0, 5, anim, u.moveside == -1));
+                    corpseLifetime = -1;
+                var corpseFrame = sprites[u.parameters.spriteName].Ranges["Corpse"].Item2;
+                pars.Add(new ImageParticle(new Appearance(sprites[u.parameters.spriteName], corpseFrame), u.x + u.parameters.imgx - us2, hor + u.parameters.rect.Bottom-30+2, 0, 5, corpseLifetime, u.moveside == -1));
             }
 
 
             // The Death reward depends on cost. Under 50 gives 1, under 150 gives 2, under 250
             // gives 5, and anything higher gives 10. For example, a 120-money unit gives 2.
-            int dth;
+            int deathReward;
             if (u.parameters.Cost.Money < 50)
-                dth = 1;
+                deathReward = 1;
             else if (u.parameters.Cost.Money < 150)
-                dth = 2;
+                deathReward = 2;
             else if (u.parameters.Cost.Money < 250)
-                dth = 5;
-            else dth = 10;
+                deathReward = 5;
+            else deathReward = 10;
 
             // The opponent of the dead unit's owner gets the reward. Only the human player's gain
             // is shown on screen.
             if (u.owner == 1)
             {
-                plrs[0].res.Death += dth;
-                ShowInfoPar("+" + dth.ToString(), deathClr, u.x, hor + u.parameters.rect.Top, true, false);
+                plrs[0].res.Death += deathReward;
+                ShowInfoPar("+" + deathReward.ToString(), deathClr, u.x, hor + u.parameters.rect.Top, true, false);
             }
             else if (u.owner == 0)
             {
-                plrs[1].res.Death += dth;
+                plrs[1].res.Death += deathReward;
             }
             // The selection is cleared so that the interface does not keep pointing at a dead
             // unit.
@@ -941,8 +940,8 @@ namespace DarkKingdomCore
 
         public bool inSpellMode
         {
-            get { return ispllmod; }
-            set { ispllmod = value; }
+            get { return _inSpellMode; }
+            set { _inSpellMode = value; }
         }
 
     }
