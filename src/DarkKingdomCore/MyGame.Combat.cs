@@ -27,13 +27,13 @@ namespace DarkKingdomCore
                 dmg *= trg.parameters._armor;
             }
 
-            foreach (Ability x in u.abils.Values)
+            foreach (Ability a in u.abils.Values)
             {
                 // Only abilities whose condition was met this tick fire; CheckBasicConditions sets
                 // condCompleted and clears it for used abilities.
-                if (x.condCompleted)
+                if (a.condCompleted)
                 {
-                    switch (x.name)
+                    switch (a.name)
                     {
                         case "Selfdamage":
                             {
@@ -47,7 +47,7 @@ namespace DarkKingdomCore
                             {
                                 // Execute threshold: the target has already taken this hit, so the
                                 // hp compared is the remainder after the blow.
-                                if (!trg.AbsContains("Bodyless", "Machinery") && !trg.parameters.isBuilding && trg.hp <= (float)x.value)
+                                if (!trg.AbsContains("Bodyless", "Machinery") && !trg.parameters.isBuilding && trg.hp <= a.value)
                                 {
                                     Kill(trg);
                                     ShowInfoPar("Добивание", goodAbilClr, u.x, hor + u.parameters.rect.Top, true, false);
@@ -66,10 +66,10 @@ namespace DarkKingdomCore
 
                         case "Crasher":
                             {
-                                // Strips armor only when a single adjusted hit reaches x.value;
+                                // Strips armor only when a single adjusted hit reaches a.value;
                                 // the check uses the post-armor number, so heavily armored targets
                                 // need a larger raw hit.
-                                if (!trg.parameters.isBuilding && dmg >= (float)x.value && trg.parameters.Armor != "None")
+                                if (!trg.parameters.isBuilding && dmg >= a.value && trg.parameters.Armor != "None")
                                 {
                                     trg.parameters.Armor = "None";
                                     ShowInfoPar("Броня разрушена", badAbilClr, trg.x, hor + trg.parameters.rect.Top, true, false);
@@ -196,7 +196,7 @@ namespace DarkKingdomCore
                                     // blocks the landing.
                                     u.landing = true;
                                     trg.landing = true;
-                                    x.used = true;
+                                    a.used = true;
                                 }
 
                                 break;
@@ -204,9 +204,9 @@ namespace DarkKingdomCore
 
                         case "Instant_kill":
                             {
-                                // x.value is a percent chance; rnd.Next(100) yields 0 to 99, so 25
+                                // a.value is a percent chance; rnd.Next(100) yields 0 to 99, so 25
                                 // means a 25 percent chance.
-                                if (!trg.parameters.isBuilding && rnd.Next(100) < (float)x.value)
+                                if (!trg.parameters.isBuilding && rnd.Next(100) < a.value)
                                 {
                                     Kill(trg);
                                     // Subtracts whatever hp the target had left after Kill, which
@@ -259,7 +259,7 @@ namespace DarkKingdomCore
 
                         case "Heavy_arrows":
                             {
-                                if (!trg.parameters.isBuilding && trg.parameters.moveType == UnitMoveType.FlyingMT && rnd.Next(100) < (float)x.value)
+                                if (!trg.parameters.isBuilding && trg.parameters.moveType == UnitMoveType.FlyingMT && rnd.Next(100) < a.value)
                                 {
                                     trg.landing = true;
                                 }
@@ -280,7 +280,7 @@ namespace DarkKingdomCore
 
                         case "Poisoner":
                             {
-                                if (rnd.Next(100) < (float)x.value)
+                                if (rnd.Next(100) < a.value)
                                 {
                                     Poison(trg);
                                 }
@@ -327,11 +327,11 @@ namespace DarkKingdomCore
         public bool OnPreAttack(Unit u, Unit trg, ref float dmg)
         {
             var attackMissed = false;
-            foreach (Ability x in u.abils.Values)
+            foreach (Ability a in u.abils.Values)
             {
-                if (x.condCompleted)
+                if (a.condCompleted)
                 {
-                    switch (x.name)
+                    switch (a.name)
                     {
                         case "We are pirates":
                             {
@@ -354,7 +354,7 @@ namespace DarkKingdomCore
 
                         case "Attack_bonus":
                             {
-                                dmg = dmg + (float)x.value;
+                                dmg = dmg + a.value;
                                 break;
                             }
 
@@ -376,7 +376,7 @@ namespace DarkKingdomCore
                                 // (us2) of the maximum reach.
                                 if (u.isInRangeCombat && Math.Abs(u.x - trg.x) >= u.Attack.Range*unitSize - us2)
                                 {
-                                    dmg = dmg + ((float)x.value);
+                                    dmg = dmg + a.value;
                                 }
 
                                 break;
@@ -446,7 +446,7 @@ namespace DarkKingdomCore
                             {
                                 // Uses <= so a value of 10 gives 11 chances in 100; other rolls in
                                 // this file use <.
-                                if (rnd.Next(100) <= (float)x.value)
+                                if (rnd.Next(100) <= a.value)
                                 {
                                     dmg = 3 * dmg;
                                     ShowInfoPar("Крит!", goodAbilClr, u.x, hor + u.parameters.rect.Top, true, false);
@@ -501,13 +501,13 @@ namespace DarkKingdomCore
                                 // charging again.
                                 if (u.isInRangeCombat && plrs[u.owner].prdQ.Count > 0)
                                 {
-                                    var tunit = new Unit(this, trg.x - us2*u.moveside, u.moveside, u.owner,
+                                    var summoned = new Unit(this, trg.x - us2*u.moveside, u.moveside, u.owner,
                                         unitPrms[plrs[u.owner].prdQ[0]]);
                                     // Added to bornList rather than units because units is being
                                     // iterated in DoUnits.
-                                    bornList.Add(tunit);
-                                    ShowInfoPar("Призван!", goodAbilClr, tunit.x, hor + tunit.parameters.rect.Top, true, false);
-                                    pars.Add(new ImageParticle(new Appearance(sprites["explode"], 2), tunit.x - 25, hor + tunit.parameters.rect.Bottom - us2 - 25, 0, 0, 20, false));
+                                    bornList.Add(summoned);
+                                    ShowInfoPar("Призван!", goodAbilClr, summoned.x, hor + summoned.parameters.rect.Top, true, false);
+                                    pars.Add(new ImageParticle(new Appearance(sprites["explode"], 2), summoned.x - 25, hor + summoned.parameters.rect.Bottom - us2 - 25, 0, 0, 20, false));
                                     RemoveFromQueue(u.owner, 0);
                                 }
 
@@ -538,7 +538,7 @@ namespace DarkKingdomCore
                             {
                                 if (u.isInRangeCombat)
                                 {
-                                    dmg = dmg + (float)x.value;
+                                    dmg = dmg + a.value;
                                     u.abils["First_shoot"].used = true;
                                     ShowInfoPar("Усиленный выстрел!", goodAbilClr, u.x, hor + u.parameters.rect.Top, true, false);
                                 }
@@ -574,15 +574,15 @@ namespace DarkKingdomCore
             }
 
             // Defensive abilities of the target can turn the attack into a miss.
-            foreach (Ability x in trg.abils.Values)
+            foreach (Ability a in trg.abils.Values)
             {
-                if (x.condCompleted)
+                if (a.condCompleted)
                 {
-                    switch (x.name)
+                    switch (a.name)
                     {
                         case "Agility":
                             {
-                                if (rnd.Next(100) < (float)x.value)
+                                if (rnd.Next(100) < a.value)
                                 {
                                     attackMissed = true;
                                 }
@@ -663,27 +663,27 @@ namespace DarkKingdomCore
         /// </summary>
         public void CheckBasicConditions(Unit u)
         {
-            foreach (Ability x in u.abils.Values)
+            foreach (Ability a in u.abils.Values)
             {
-                if (x.used)
+                if (a.used)
                 {
-                    x.condCompleted = false;
+                    a.condCompleted = false;
                     continue;
                 }
 
-                if (x.condition != "")
+                if (a.condition != "")
                 {
-                    switch (x.condition)
+                    switch (a.condition)
                     {
                         case "Tier":
                             {
-                                if (plrs[u.owner].res.Tier >= x.condnum)
+                                if (plrs[u.owner].res.Tier >= a.condnum)
                                 {
-                                    x.condCompleted = true;
+                                    a.condCompleted = true;
                                 }
                                 else
                                 {
-                                    x.condCompleted = false;
+                                    a.condCompleted = false;
                                 }
 
                                 break;
@@ -693,11 +693,11 @@ namespace DarkKingdomCore
                             {
                                 if (u.AbsContains("Poison"))
                                 {
-                                    x.condCompleted = true;
+                                    a.condCompleted = true;
                                 }
                                 else
                                 {
-                                    x.condCompleted = false;
+                                    a.condCompleted = false;
                                 }
 
                                 break;
@@ -707,11 +707,11 @@ namespace DarkKingdomCore
                             {
                                 if (u.hp <= 0.5 * u.parameters.maxhp)
                                 {
-                                    x.condCompleted = true;
+                                    a.condCompleted = true;
                                 }
                                 else
                                 {
-                                    x.condCompleted = false;
+                                    a.condCompleted = false;
                                 }
 
                                 break;
@@ -722,11 +722,11 @@ namespace DarkKingdomCore
                                 if ((u.moveside == 1 && u.x >= (double)gameWidth / 2) ||
                                     (u.moveside == -1 && u.x <= (double)gameWidth / 2))
                                 {
-                                    x.condCompleted = true;
+                                    a.condCompleted = true;
                                 }
                                 else
                                 {
-                                    x.condCompleted = false;
+                                    a.condCompleted = false;
                                 }
 
                                 break;
@@ -738,11 +738,11 @@ namespace DarkKingdomCore
                                 // exactly one of the two conditions holds.
                                 if (snS < 0)
                                 {
-                                    x.condCompleted = true;
+                                    a.condCompleted = true;
                                 }
                                 else
                                 {
-                                    x.condCompleted = false;
+                                    a.condCompleted = false;
                                 }
 
                                 break;
@@ -752,11 +752,11 @@ namespace DarkKingdomCore
                             {
                                 if (snS >= 0)
                                 {
-                                    x.condCompleted = true;
+                                    a.condCompleted = true;
                                 }
                                 else
                                 {
-                                    x.condCompleted = false;
+                                    a.condCompleted = false;
                                 }
 
                                 break;
@@ -764,13 +764,13 @@ namespace DarkKingdomCore
 
                         case "Machine_army":
                             {
-                                if (machinenum >= x.condnum)
+                                if (machinenum >= a.condnum)
                                 {
-                                    x.condCompleted = true;
+                                    a.condCompleted = true;
                                 }
                                 else
                                 {
-                                    x.condCompleted = false;
+                                    a.condCompleted = false;
                                 }
 
                                 break;
@@ -778,14 +778,14 @@ namespace DarkKingdomCore
 
                             case "On_enter": 
                             {
-                                x.condCompleted = true;
+                                a.condCompleted = true;
                                 break;
                             }
                     }
                 }
                 else
                 {
-                    x.condCompleted = true;
+                    a.condCompleted = true;
                 }
             }
         }
@@ -1062,11 +1062,11 @@ namespace DarkKingdomCore
 
                         foreach (Unit trg in rangeTargets)
                         {
-                            foreach (Ability x in u.abils.Values)
+                            foreach (Ability a in u.abils.Values)
                             {
-                                if (x.condition == "On_attack")
+                                if (a.condition == "On_attack")
                                 {
-                                    x.condCompleted = true;
+                                    a.condCompleted = true;
                                 }
                             }
 
@@ -1082,7 +1082,7 @@ namespace DarkKingdomCore
                                 // the shot is visible.
                                 if (u.isInRangeCombat && u.parameters.ammoType != Ammo.AmmoType.None)
                                 {
-                                    if (u.AbsContains("Rocket_shoot") && rnd.Next(100) < (float)u.abils["Rocket_shoot"].value)
+                                    if (u.AbsContains("Rocket_shoot") && rnd.Next(100) < u.abils["Rocket_shoot"].value)
                                     {
                                         ammos.Add(new Ammo(u.owner,Ammo.AmmoType.RedBall, 
                                             u.x,hor + u.parameters.rect.Top + us2,u,trg,0,false,true,7200,true));
@@ -1119,7 +1119,7 @@ namespace DarkKingdomCore
 
                                 if (u.isInRangeCombat && u.parameters.ammoType != Ammo.AmmoType.None)
                                 {
-                                    if (u.AbsContains("Rocket_shoot") && rnd.Next(100) < (float)u.abils["Rocket_shoot"].value)
+                                    if (u.AbsContains("Rocket_shoot") && rnd.Next(100) < u.abils["Rocket_shoot"].value)
                                     {
                                         ammos.Add(new Ammo(u.owner, Ammo.AmmoType.RedBall,
                                             u.x, hor + u.parameters.rect.Top + us2, u, trg, dmg, ignoreArmor, false, 7200, true));
@@ -1257,13 +1257,13 @@ namespace DarkKingdomCore
 
                             // Each Epidemy unit anywhere on the field may spread poison to
                             // everything within two unit widths of the poisoned unit.
-                            if (tunit.AbsContains("Epidemy") && rnd.Next(100) < (float)tunit.abils["Epidemy"].value)
+                            if (tunit.AbsContains("Epidemy") && rnd.Next(100) < tunit.abils["Epidemy"].value)
                             {
-                                foreach (Unit tunit2 in units)
+                                foreach (Unit nearby in units)
                                 {
-                                    if (Math.Abs(u.x - tunit2.x) <= 2 * unitSize)
+                                    if (Math.Abs(u.x - nearby.x) <= 2 * unitSize)
                                     {
-                                        Poison(tunit2);
+                                        Poison(nearby);
                                     }
                                 }
                             }
@@ -1281,19 +1281,19 @@ namespace DarkKingdomCore
                     {
                         if (!u.AbsContains("Building", "Bodyless", "Eternal"))
                         {
-                            bool flag = false;
+                            bool forgotten = false;
                             // Forgetting marks every unused ability used, so CheckBasicConditions
                             // disables them from the next tick on.
-                            foreach (Ability x in u.abils.Values)
+                            foreach (Ability a in u.abils.Values)
                             {
-                                if (!x.used)
+                                if (!a.used)
                                 {
-                                    x.used = true;
-                                    flag = true;
+                                    a.used = true;
+                                    forgotten = true;
                                 }
                             }
 
-                            if (flag)
+                            if (forgotten)
                             {
                                 ShowInfoPar("Забвение", badAbilClr, u.x, hor + u.parameters.rect.Top, true, false);
                             }
