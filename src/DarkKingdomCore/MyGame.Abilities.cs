@@ -259,12 +259,12 @@ namespace DarkKingdomCore
                     {
                         // Boost applies if any own unit, u included, is past the middle: owner 0
                         // counts x >= gameWidth/2 and owner 1 counts x <= gameWidth/2.
-                        bool fnd = false;
+                        bool found = false;
                         foreach (Unit b in units)
                         { if ((b.owner == u.owner) && (((b.owner == 0) && (b.x >= gameWidth / 2)) || ((b.owner == 1) && (b.x <= gameWidth / 2))))
-                            { fnd = true;  break; }  
+                            { found = true;  break; }  
                         }
-                        if (fnd) plrs[u.owner].prdSpd *= (1 + (float)a.value / 100);
+                        if (found) plrs[u.owner].prdSpd *= (1 + (float)a.value / 100);
                     }
                     else if (a.name == "Slow_production")
                     {
@@ -340,11 +340,11 @@ namespace DarkKingdomCore
                     }
                     else if (a.name == "Summon_centaur")
                     {
-                        List<string> ups = new List<string>();
+                        List<string> centaurs = new List<string>();
                         // Picks a random Centaur-subrace type other than u's own and spawns it 2
                         // ahead of u.
-                        foreach (UnitParameters upr in unitPrms.Values) { if (upr.Subrace == "Centaur" && upr.Name != u.parameters.Name) { ups.Add(upr.Name); } }
-                        bornList.Add(new Unit(this, u.x + 2 * u.moveside, u.moveside, u.owner, unitPrms[ups[rnd.Next(ups.Count)]]));
+                        foreach (UnitParameters upr in unitPrms.Values) { if (upr.Subrace == "Centaur" && upr.Name != u.parameters.Name) { centaurs.Add(upr.Name); } }
+                        bornList.Add(new Unit(this, u.x + 2 * u.moveside, u.moveside, u.owner, unitPrms[centaurs[rnd.Next(centaurs.Count)]]));
                         a.used = true;
                     }
                     else if (a.name == "Economy")

@@ -95,8 +95,8 @@ namespace DarkKingdomCore
 
       plrs[0].hero = "Castle";
       plrs[1].hero = "Castle";
-      plrs[0].castleFileName = GetCatleFileName(plrs[0].race);
-      plrs[1].castleFileName = GetCatleFileName(plrs[1].race);
+      plrs[0].castleFileName = GetCastleFileName(plrs[0].race);
+      plrs[1].castleFileName = GetCastleFileName(plrs[1].race);
 
       // StartAgain rebuilds the units list, so the castle races are assigned after it. Player 1's
       // castle sits at index 0 when player 0 has no hero, and at index 1 otherwise.
@@ -120,7 +120,7 @@ namespace DarkKingdomCore
 
     }
 
-    public string GetCatleFileName(string race)
+    public string GetCastleFileName(string race)
     {
       switch (race)
       {

@@ -982,7 +982,7 @@ namespace DarkKingdomCore
         #endregion
         #region Interface
 
-        public void CreateInterfaceTexures()
+        public void CreateInterfaceTextures()
         {
             defaultTheme.EmptyTexture = Theme.GetEmptyApp(graphics.GraphicsDevice);
             defaultTheme.FrameBackTexture = new Appearance(sprites["empty"], 0);

@@ -44,7 +44,7 @@ namespace DarkKingdomCore
         {
             defaultTheme = new Theme();
             backTheme = new Theme();
-            CreateInterfaceTexures();
+            CreateInterfaceTextures();
             MainContainer = new Window(0, 0, _screenWidth, _screenHeight, 0.5f, 0.5f, true)
             {
                 CurrentTheme = defaultTheme,
