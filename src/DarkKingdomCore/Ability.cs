@@ -11,14 +11,14 @@ namespace DarkKingdomCore
 		/// <summary>
 		/// An empty condition counts as completed at once.
 		/// </summary>
-		public Ability(string nme, int nm, string con, int cn, EffectType t, bool h)
+		public Ability(string name, int value, string condition, int condnum, EffectType typ, bool hidden)
 		{
-			name = nme;
-			value = nm;
-			typ = t;
-			condition = con;
-			condnum = cn;
-			hidden = h;
+			this.name = name;
+			this.value = value;
+			this.typ = typ;
+			this.condition = condition;
+			this.condnum = condnum;
+			this.hidden = hidden;
 			condCompleted = condition == "";
 			used = false;
 			longTime =  Array.IndexOf(MyGame.longTimeConds, condition) > -1;

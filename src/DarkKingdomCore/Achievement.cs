@@ -10,6 +10,6 @@ namespace DarkKingdomCore
         public string name;
         public Appearance uIcon;
         public string booty;
-        public Achievement(string nam, Appearance ui, string boty) { name = nam; uIcon = ui; booty = boty; }
+        public Achievement(string name, Appearance uIcon, string booty) { this.name = name; this.uIcon = uIcon; this.booty = booty; }
     }
 }

@@ -43,34 +43,34 @@ namespace DarkKingdomCore
 		/// <summary>
 		/// With this constructor, owner stays null and img stays 0.
 		/// </summary>
-		public Ammo(int pl, AmmoType t, float xx, float yy, float vxx, float vyy, float ayy, Dictionary<string, Ability> ownabils, Unit trg, float d, bool ia, bool ag, float ltime, bool exp = false)
+		public Ammo(int plr, AmmoType type, float x, float y, float vx, float vy, float ay, Dictionary<string, Ability> ownabils, Unit target, float dmg, bool ignoreArmor, bool agil, float lifetime, bool explosive = false)
 		{
-			x = xx;
-			y = yy;
-			vx = vxx;
-			vy = vyy;
-			ay = ayy;
-			target = trg;
-			type = t;
-			dmg = d;
-			ignoreArmor = ia;
-			agil = ag;
-			lifetime = ltime;
-            plr = pl;
-            explosive = exp;
+			this.x = x;
+			this.y = y;
+			this.vx = vx;
+			this.vy = vy;
+			this.ay = ay;
+			this.target = target;
+			this.type = type;
+			this.dmg = dmg;
+			this.ignoreArmor = ignoreArmor;
+			this.agil = agil;
+			this.lifetime = lifetime;
+            this.plr = plr;
+            this.explosive = explosive;
         }
 
         /// <summary>
         /// Speed, image and gravity step depend on the ammo type; step defaults to 0.1, Bullet
         /// flies straight with 0, and None leaves vx at 0.
         /// </summary>
-        public Ammo(int pl, AmmoType t, float xx, float yy, Unit own, Unit trg, float d, bool ia, bool ag, float ltime = 7200, bool exp = false)
+        public Ammo(int plr, AmmoType type, float x, float y, Unit owner, Unit target, float dmg, bool ignoreArmor, bool agil, float lifetime = 7200, bool explosive = false)
 		{
 
             float step = 0.1f;
-            plr = pl;
+            this.plr = plr;
 
-			switch (t)
+			switch (type)
 			{
 				case AmmoType.Arrow: vx = 4.0f; break;
 				case AmmoType.BigArrow: vx = 2.0f; break;
@@ -84,26 +84,26 @@ namespace DarkKingdomCore
                 case AmmoType.Hammer: vx = 1.5f; img = 4; break;
 
             }
-            explosive = exp;
-			x = xx;
-			y = yy;
+            this.explosive = explosive;
+			this.x = x;
+			this.y = y;
 			// The sign turns the speed toward the target. It is 0 when the x values are equal,
 			// which the else branch covers.
-			vx *= Math.Sign(trg.x - xx);
-            owner = own;
-			target = trg;
-			type = t;
-			dmg = d;
-			ignoreArmor = ia;
-			agil = ag;
-            lifetime = ltime;
+			vx *= Math.Sign(target.x - x);
+            this.owner = owner;
+			this.target = target;
+			this.type = type;
+			this.dmg = dmg;
+			this.ignoreArmor = ignoreArmor;
+			this.agil = agil;
+            this.lifetime = lifetime;
 
-            if (trg.x != xx)
+            if (target.x != x)
             {
                 // Ballistic aim at the target's top plus 15. For example, dx 200 at vx 4 gives 50
                 // ticks, and with step 0.1 vy is dy/50 minus 2.5.
-                float timeBullet = (trg.x - xx) / (vx);
-                vy = ((MyGame.hor + trg.parameters.rect.Top + 15) - yy) / timeBullet - step * timeBullet / 2; // рассчитываем скорость по Y так, чтобы долетела до противника
+                float timeBullet = (target.x - x) / vx;
+                vy = ((MyGame.hor + target.parameters.rect.Top + 15) - y) / timeBullet - step * timeBullet / 2; // рассчитываем скорость по Y так, чтобы долетела до противника
             }
             else vy = -1;
                 ay = step; // накинул гравитацию на Y, чтобы красиво получалось

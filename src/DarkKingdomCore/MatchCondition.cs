@@ -12,6 +12,6 @@ namespace DarkKingdomCore
         public int income;
         public int ipt;
 
-        public MatchCondition(string nam, TimeCost r1, TimeCost r2, int inco, int ip) { name = nam; res1 = r1; res2 = r2; income = inco; ipt = ip; }
+        public MatchCondition(string name, TimeCost res1, TimeCost res2, int income, int ipt) { this.name = name; this.res1 = res1; this.res2 = res2; this.income = income; this.ipt = ipt; }
     }
 }

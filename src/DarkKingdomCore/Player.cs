@@ -57,11 +57,11 @@ namespace DarkKingdomCore
         public int aisupportstreak = 0;
         private bool prodsupport = false;
 
-        public Player(MyGame game, int i, bool a, int aitick)
+        public Player(MyGame game, int id, bool ai, int aitick)
         {
             this.game = game;
-            id = i;
-            AI = a;
+            this.id = id;
+            AI = ai;
             // res is assigned on the field itself.
             res.Tier = 1;
             curAIVal = aitick;

@@ -7,9 +7,9 @@ namespace DarkKingdomCore
         /// <summary>
         /// The passed lists and dictionaries are stored as they are, so the caller shares them.
         /// </summary>
-        public Profile(string nam, int av, int d, List<string> unts, Dictionary<string, int> rPls, Dictionary<string, int> rWns, int mv, int mk, Dictionary<string, string> achvs, int crst, int maxCustomRacs) 
-        { name = nam; avId = av; units = unts; difficult = d; racesPlays = rPls; racesWins = rWns; minvictims = mv; maxkills = mk;
-            achivs = achvs; crystals = crst; maxCustomRaces = maxCustomRacs;
+        public Profile(string name, int avId, int difficult, List<string> units, Dictionary<string, int> racesPlays, Dictionary<string, int> racesWins, int minvictims, int maxkills, Dictionary<string, string> achivs, int crystals, int maxCustomRaces) 
+        { this.name = name; this.avId = avId; this.units = units; this.difficult = difficult; this.racesPlays = racesPlays; this.racesWins = racesWins; this.minvictims = minvictims; this.maxkills = maxkills;
+            this.achivs = achivs; this.crystals = crystals; this.maxCustomRaces = maxCustomRaces;
         }
 
         public string name;

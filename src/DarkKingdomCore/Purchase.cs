@@ -11,6 +11,6 @@ namespace DarkKingdomCore
         /// <summary>
         /// Plain holder; the constructor only copies its three arguments.
         /// </summary>
-        public Purchase(string nam, Appearance ui, int crst) { name = nam; uIcon = ui; crystals = crst; }
+        public Purchase(string name, Appearance uIcon, int crystals) { this.name = name; this.uIcon = uIcon; this.crystals = crystals; }
     }
 }

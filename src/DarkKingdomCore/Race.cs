@@ -9,7 +9,7 @@ namespace DarkKingdomCore
         /// <summary>
         /// custom and nick are ignored by JSON, so deserialized races get false and "".
         /// </summary>
-        public Race(string nme, string dsc, string nic, int sym, bool nai, bool cst, bool splc, bool dr) { name = nme; desc = dsc; symb = sym; noAI = nai; custom = cst; special = splc; nick = nic; disableRewards = dr; }
+        public Race(string name, string desc, string nick, int symb, bool noAI, bool custom, bool special, bool disableRewards) { this.name = name; this.desc = desc; this.symb = symb; this.noAI = noAI; this.custom = custom; this.special = special; this.nick = nick; this.disableRewards = disableRewards; }
 
         [JsonPropertyName("name")]
         public string name;
