@@ -793,42 +793,42 @@ namespace DarkKingdomCore
         /// <summary>
         /// Returns the owner's grounded, non-building unit that is furthest along its move
         /// direction, or null if none. The first candidate is taken unconditionally so the initial
-        /// i of 0 does not matter.
+        /// frontX of 0 does not matter.
         /// </summary>
         public Unit FindFirstUnflyUnit(int plr)
         {
-            float i = 0;
-            Unit j = null;
+            float frontX = 0;
+            Unit first = null;
             foreach (Unit u in units)
             {
                 if (u.owner == plr && u.parameters.moveType != UnitMoveType.FlyingMT && !u.parameters.isBuilding)
                 {
                     // Multiplying by moveside makes "further ahead" work for both directions.
-                    if (j == null || ((u.x - i) * u.moveside > 0))
+                    if (first == null || ((u.x - frontX) * u.moveside > 0))
                     {
-                        i = u.x;
-                        j = u;
+                        frontX = u.x;
+                        first = u;
                     }
                 }
             }
 
-            return j;
+            return first;
         }
 
         public Unit FindRandomUnflyUnit(int plr)
         {
-            var units1 = new List<Unit>();
+            var candidates = new List<Unit>();
             foreach (Unit u in units)
             {
                 if (u.owner == plr && u.parameters.moveType != UnitMoveType.FlyingMT && !u.parameters.isBuilding)
                 {
-                    units1.Add(u);
+                    candidates.Add(u);
                 }
             }
 
-            if (units1.Count > 0)
+            if (candidates.Count > 0)
             {
-                return units1[rnd.Next(units1.Count)];
+                return candidates[rnd.Next(candidates.Count)];
             }
 
             return null;
@@ -839,19 +839,19 @@ namespace DarkKingdomCore
         /// </summary>
         public Unit FindRandomFlyUnit(int plr, int hpLim)
         {
-            var units1 = new List<Unit>();
+            var candidates = new List<Unit>();
             foreach (Unit u in units)
             {
                 if (u.owner == plr && u.parameters.moveType == UnitMoveType.FlyingMT && u.hp <= hpLim &&
                     !u.parameters.isBuilding)
                 {
-                    units1.Add(u);
+                    candidates.Add(u);
                 }
             }
 
-            if (units1.Count > 0)
+            if (candidates.Count > 0)
             {
-                return units1[rnd.Next(units1.Count)];
+                return candidates[rnd.Next(candidates.Count)];
             }
 
             return null;

@@ -36,10 +36,10 @@ namespace DarkKingdomCore
             // At most one gesture is read per frame, and only taps count as clicks.
             if (TouchPanel.IsGestureAvailable)
             {
-                GestureSample ggrs = TouchPanel.ReadGesture();
-                if (ggrs.GestureType == GestureType.Tap)
+                GestureSample gesture = TouchPanel.ReadGesture();
+                if (gesture.GestureType == GestureType.Tap)
                 {
-                    MouseClicked(new Vector2(ggrs.Position.X, ggrs.Position.Y), true);
+                    MouseClicked(new Vector2(gesture.Position.X, gesture.Position.Y), true);
                 }
             }
             MainContainer.HighlightButton(mstate.X, mstate.Y, mstate.LeftButton == ButtonState.Pressed);
@@ -47,11 +47,11 @@ namespace DarkKingdomCore
             if (touches.Count > 0)
             {
                 // Only the first touch that is pressed or moving drives tap-and-hold.
-                foreach (TouchLocation tchl in touches)
+                foreach (TouchLocation touch in touches)
                 {
-                    if (tchl.State == TouchLocationState.Pressed || tchl.State == TouchLocationState.Moved)
+                    if (touch.State == TouchLocationState.Pressed || touch.State == TouchLocationState.Moved)
                     {
-                        MainContainer.TapAndHoldButton((int)tchl.Position.X, (int)tchl.Position.Y);
+                        MainContainer.TapAndHoldButton((int)touch.Position.X, (int)touch.Position.Y);
                         break;
                     }
                 }
@@ -80,10 +80,10 @@ namespace DarkKingdomCore
                     ShowUnitInfo(selU.parameters, selU.owner, false, null, selU);
                 }
             }
-            Keys ky = CheckKeys();
-            if (ky != Keys.None)
+            Keys key = CheckKeys();
+            if (key != Keys.None)
             {
-                MainContainer.ClickButton(ky);
+                MainContainer.ClickButton(key);
             }
             // The keyboard state is saved after CheckKeys, which presumably compares against it to
             // find keys pressed this frame.
@@ -237,9 +237,9 @@ namespace DarkKingdomCore
                                 // of three or more, so they attack in waves.
                                 if (plr.readyUnits.Count >= 3)
                                 {
-                                    foreach (string T in plr.readyUnits)
+                                    foreach (string name in plr.readyUnits)
                                     {
-                                        ProduceUnit(plr.id, T, 0, 0, "", null, false);                                 
+                                        ProduceUnit(plr.id, name, 0, 0, "", null, false);                                 
                                     }
                                     plr.readyUnits.Clear();
                                 }
@@ -270,16 +270,16 @@ namespace DarkKingdomCore
                     am.lifetime--;
                     if (am.target != null)
                     {
-                        // framesToTarget is the number of frames the shot needs to cover the horizontal gap
-                        // to the target at speed vx. For example, a gap of 100 with vx 5 gives 20
-                        // frames.
+                        // framesToTarget is the number of frames the shot needs to cover the
+                        // horizontal gap to the target at speed vx. For example, a gap of 100 with
+                        // vx 5 gives 20 frames.
                         float framesToTarget = (am.target.x - am.x) / am.vx;
                         if (framesToTarget != 0)
                         {
                             // vy is recomputed every frame, so a homing shot lands 15 px below the
                             // target's top even if the target moves. It solves y + vy·n + ay·n²/2
-                            // = aim for n = framesToTarget. Example: aim 40 above the shot, n = 20 and ay =
-                            // 0.2 give vy = -40/20 - 0.2·20/2 = -4.
+                            // = aim for n = framesToTarget. Example: aim 40 above the shot, n = 20
+                            // and ay = 0.2 give vy = -40/20 - 0.2·20/2 = -4.
                             am.vy = ((hor + am.target.parameters.rect.Top + 15) - am.y) / framesToTarget - am.ay * framesToTarget / 2;
                         }
                         else
