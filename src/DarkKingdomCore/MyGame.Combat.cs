@@ -1383,7 +1383,7 @@ namespace DarkKingdomCore
 
                 if (u.wingsWave < Math.PI * 2)
                 {
-                    u.wingsWave += piece;
+                    u.wingsWave += wingsWaveStep;
                 }
                 else
                 {

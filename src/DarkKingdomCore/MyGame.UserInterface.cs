@@ -8,7 +8,6 @@ namespace DarkKingdomCore
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using static DarkKingdomCore.MyGame;
     /// <summary>Класс игры.</summary>
     public partial class MyGame
     {
@@ -135,8 +134,8 @@ namespace DarkKingdomCore
                 // picture first, then the snowflake badge, then the remove button, then the
                 // progress overlay.
                 btnsProduction[prod_btn_idx].AddChild(new Picture(defaultTheme.EmptyTexture, 0, 0, (int)Offsets.ProdPanelOutOfViewButton, (int)Offsets.ProdPanelOutOfViewButton, 0.5f, 0.5f, true));
-                btnsProduction[prod_btn_idx].AddChild(new Picture(new Appearance(sprites["small_icons"], (int)DarkKingdomCommon.SmallIcons.Snowflake), 0, 0, 20, 16, 1f, 1f, true));
-                btnsProduction[prod_btn_idx].AddChild(new Button(btnProductionRemove_Clicked, 0, 0, 16, 16, 1f, 0f, true)).AddChild(new Picture(new Appearance(sprites["small_icons"], (int)DarkKingdomCommon.SmallIcons.X), 0, 0, 20, 16, 1f, 0f, true));
+                btnsProduction[prod_btn_idx].AddChild(new Picture(new Appearance(sprites["small_icons"], (int)SmallIcons.Snowflake), 0, 0, 20, 16, 1f, 1f, true));
+                btnsProduction[prod_btn_idx].AddChild(new Button(btnProductionRemove_Clicked, 0, 0, 16, 16, 1f, 0f, true)).AddChild(new Picture(new Appearance(sprites["small_icons"], (int)SmallIcons.X), 0, 0, 20, 16, 1f, 0f, true));
                 // The progress bar is added last so it draws over the slot's icon and badges,
                 // covering the full 45 by 45 button.
                 prgsProduction[prod_btn_idx] = btnsProduction[prod_btn_idx].AddChild(new Progress(0d, 0d, 0, 0, (int)Offsets.ProdPanelOutOfViewButton, (int)Offsets.ProdPanelOutOfViewButton, 0d, true));
@@ -149,10 +148,10 @@ namespace DarkKingdomCore
             });
             // Same square sizing as the exit button, 74 - 2 * 5 = 64 per side.
             frmMainMenu.AddChild(new Button(battleFrmMainMenu, (int)Offsets.MainMenuInnerButton, 0, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, 0f, 0.5f, true))
-                .AddChild(new Picture(new Appearance(sprites["big_icons"], (int)DarkKingdomCommon.BigIcons.BattleBtn), 0, 0, 0, 0, 0.5f, 0.5f, true));
+                .AddChild(new Picture(new Appearance(sprites["big_icons"], (int)BigIcons.BattleBtn), 0, 0, 0, 0, 0.5f, 0.5f, true));
             // The profile button sits right of the battle button, one button side further.
             frmMainMenu.AddChild(new Button(profileFrmMainMenu, (int)Offsets.MainMenuButtonSide, 0, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, 0f, 0.5f, true))
-                .AddChild(new Picture(new Appearance(sprites["big_icons"], (int)DarkKingdomCommon.BigIcons.ProfileBtn), 0, 0, 0, 0, 0.5f, 0.5f, true));
+                .AddChild(new Picture(new Appearance(sprites["big_icons"], (int)BigIcons.ProfileBtn), 0, 0, 0, 0, 0.5f, 0.5f, true));
             // Панель ресурсов.
             frmResources = MainContainer.AddChild(new Frame(0, 0, (int)Offsets.ResPanelWidth, (int)Offsets.ResPanelHeight, 1f, 0f, false)
             {
@@ -166,15 +165,15 @@ namespace DarkKingdomCore
             // The tier picture starts with the "Tier_2" icon, so unitPrms must already contain
             // that key when the interface is built, or the indexer throws.
             pctTierFrmResources = btnTierUpFrmResources.AddChild(new Picture(unitPrms["Tier_2"].iconApp, 0, 0, (int)Offsets.ResPanelHeight - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.ResPanelHeight - (int)Offsets.MainMenuInnerButton * 2, 0.5f, 0.5f, true));
-            frmResources.AddChild(new Picture(new Appearance(sprites["small_icons"], (int)DarkKingdomCommon.SmallIcons.Ruby), -72, -17, 40, 32, 1f, 0.5f, true));
-            frmResources.AddChild(new Picture(new Appearance(sprites["small_icons"], (int)DarkKingdomCommon.SmallIcons.Skull), -72, 15, 40, 32, 1f, 0.5f, true));
+            frmResources.AddChild(new Picture(new Appearance(sprites["small_icons"], (int)SmallIcons.Ruby), -72, -17, 40, 32, 1f, 0.5f, true));
+            frmResources.AddChild(new Picture(new Appearance(sprites["small_icons"], (int)SmallIcons.Skull), -72, 15, 40, 32, 1f, 0.5f, true));
             lblGoldFrmResources = frmResources.AddChild(new Label("", 20, moneyClr, -115, -10, 1f, 0.5f, true));
             lblDeathFrmResources = frmResources.AddChild(new Label("", 20, deathClr, -115, 20, 1f, 0.5f, true));
             // Escape is bound here to pause and also to the exit button in the right menu and the
             // back buttons in the dialogs; which handler receives the key depends on which
             // controls are active at the time.
             pctPauseFrmResources = frmResources.AddChild(new Button(pauseFrmResources_Clicked, Keys.Escape, -5, 0, (int)Offsets.ResPanelHeight - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.ResPanelHeight - (int)Offsets.MainMenuInnerButton * 2, 1f, 0.5f, true))
-                .AddChild(new Picture(new Appearance(sprites["medium_icons"], (int)DarkKingdomCommon.MediumIcons.PauseBtn), 0, 0, (int)Offsets.ResPanelHeight - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.ResPanelHeight - (int)Offsets.MainMenuInnerButton * 2, 0.5f, 0.5f, true));
+                .AddChild(new Picture(new Appearance(sprites["medium_icons"], (int)MediumIcons.PauseBtn), 0, 0, (int)Offsets.ResPanelHeight - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.ResPanelHeight - (int)Offsets.MainMenuInnerButton * 2, 0.5f, 0.5f, true));
             // Панель правого меню.
             frmRightMenu = MainContainer.AddChild(new Frame(0, 0, (int)Offsets.MainMenuButtonSide * 2 - (int)Offsets.MainMenuInnerButton, (int)Offsets.MainMenuButtonSide, 1f, 0, false)
             {
@@ -184,9 +183,9 @@ namespace DarkKingdomCore
             // The exit button is square: the 74-wide menu minus a 5 margin on each side gives 64
             // by 64.
             frmRightMenu.AddChild(new Button(exitFrmMenuExit_Clicked, Keys.Escape, (int)Offsets.MainMenuInnerButton, 0, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, 0f, 0.5f, true))
-                .AddChild(new Picture(new Appearance(sprites["medium_icons"], (int)DarkKingdomCommon.MediumIcons.ExitBtn), 0, 0, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, 0.5f, 0.5f, true));
+                .AddChild(new Picture(new Appearance(sprites["medium_icons"], (int)MediumIcons.ExitBtn), 0, 0, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, 0.5f, 0.5f, true));
             frmRightMenu.AddChild(new Button(settingsFrmMenuExit_Clicked, (int)Offsets.MainMenuButtonSide, 0, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, 0f, 0.5f, true))
-                .AddChild(new Picture(new Appearance(sprites["medium_icons"], (int)DarkKingdomCommon.MediumIcons.SettingsBtn), 0, 0, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, 0.5f, 0.5f, true));
+                .AddChild(new Picture(new Appearance(sprites["medium_icons"], (int)MediumIcons.SettingsBtn), 0, 0, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, (int)Offsets.MainMenuButtonSide - (int)Offsets.MainMenuInnerButton * 2, 0.5f, 0.5f, true));
             // Фрейм с надпись.
             frmBattle = MainContainer.AddChild(new Frame(0, 0, 450, 330, 0.5f, 0.5f, false)
             {
@@ -342,11 +341,11 @@ namespace DarkKingdomCore
             lblRaceHelpUnit = frmHelp.AddChild(new Label("Тигр", 12, Color.Black, 0, 23, 0f, 0f, true));
             lblCostMoneyHelpUnit = frmHelp.AddChild(new Label("Тигр", 12, Color.Black, 20, 43, 0f, 0f, true));
             lblCostDeathHelpUnit = frmHelp.AddChild(new Label("Тигр", 12, Color.Black, 70, 43, 0f, 0f, true));
-            frmHelp.AddChild(new Picture(new Appearance(sprites["small_icons"], (int)DarkKingdomCommon.SmallIcons.Ruby), 0, 42, 0, 0, 0f, 0f, true));
-            frmHelp.AddChild(new Picture(new Appearance(sprites["small_icons"], (int)DarkKingdomCommon.SmallIcons.Skull), 50, 42, 0, 0, 0f, 0f, true));
+            frmHelp.AddChild(new Picture(new Appearance(sprites["small_icons"], (int)SmallIcons.Ruby), 0, 42, 0, 0, 0f, 0f, true));
+            frmHelp.AddChild(new Picture(new Appearance(sprites["small_icons"], (int)SmallIcons.Skull), 50, 42, 0, 0, 0f, 0f, true));
             cBattleParameters = frmHelp.AddChild(new Container(0, 65, 250, 60, 0f, 0f, true));
             lblAttackBasicParams = cBattleParameters.AddChild(new Label("Тигр", 12, Color.Black, 20, 0, 0f, 0f, true));
-            pctAttackBasicParams = cBattleParameters.AddChild(new Picture(new Appearance(sprites["small_icons"], (int)DarkKingdomCommon.SmallIcons.Sword), 0, 0, 0, 0, 0f, 0f, true));
+            pctAttackBasicParams = cBattleParameters.AddChild(new Picture(new Appearance(sprites["small_icons"], (int)SmallIcons.Sword), 0, 0, 0, 0, 0f, 0f, true));
             for (int idx_bp = 0; idx_bp <= 2; idx_bp++)
             {
                 // The three stats are laid out two per row: index 0 at (20, 22), index 1 at (120,
@@ -355,7 +354,7 @@ namespace DarkKingdomCore
                 lblsBasicParams[idx_bp] = cBattleParameters.AddChild(new Label("Тигр", 12, Color.Black, 20 + 100 * (idx_bp % 2), 22 + idx_bp / 2 * 22, 0f, 0f, true));
                 // The stat icons are taken as consecutive values starting at SmallIcons.HP, so the
                 // two members that follow HP in that enum must be the matching icons.
-                cBattleParameters.AddChild(new Picture(new Appearance(sprites["small_icons"], idx_bp + (int)DarkKingdomCommon.SmallIcons.HP), 100 * (idx_bp % 2), 22 + idx_bp / 2 * 22, 0, 0, 0f, 0f, true));
+                cBattleParameters.AddChild(new Picture(new Appearance(sprites["small_icons"], idx_bp + (int)SmallIcons.HP), 100 * (idx_bp % 2), 22 + idx_bp / 2 * 22, 0, 0, 0f, 0f, true));
             }
             // All six ability labels start at the same y of 140; any spacing between them has to
             // be set later, where the tooltip is filled in.

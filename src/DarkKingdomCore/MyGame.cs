@@ -284,7 +284,7 @@ namespace DarkKingdomCore
         public List<string> startBuildingsList = new List<string>();
         List<Unit> deathlist = new List<Unit>();
         int flyHeight = 48;
-        float piece = 0.03926991f;
+        float wingsWaveStep = 0.03926991f;
 
 
 

@@ -11,7 +11,7 @@ using Xunit;
 namespace DarkKingdom.Tests
 {
     /// <summary>
-    /// One test for each job a player runs (shared/JOBS.md), driven as the player drives it.
+    /// One test for each job a player runs, driven as the player drives it.
     /// </summary>
     public class JobTests
     {
