@@ -70,13 +70,13 @@ namespace DarkKingdomCore
         private void applyFrmSettings(Button btn, bool isTouch)
         {
             frmSettings.Hide(mainAnimator);
-            // Scale is width over 800, snapped to 1, 1.5 or 2: 800 gives 1, 1366 gives 1.7 and so
-            // 1.5, 1920 gives 2.4 and so 2.
-            double sclmlt = (screenFormats[resSwitcherFrmSettings.Current].X / 800);
-            if (sclmlt <= 1.25) { sclmlt = 1; } else if (sclmlt > 1.25 && sclmlt <= 1.75) { sclmlt = 1.5; } else { sclmlt = 2; };
+            // Scale is width over gameWidth, snapped to 1, 1.5 or 2: 800 gives 1, 1366 gives 1.7
+            // and so 1.5, 1920 gives 2.4 and so 2.
+            double uiScale = screenFormats[resSwitcherFrmSettings.Current].X / gameWidth;
+            if (uiScale <= 1.25) { uiScale = 1; } else if (uiScale > 1.25 && uiScale <= 1.75) { uiScale = 1.5; } else { uiScale = 2; };
             // Only entry 2 of screenFormats passes true here, so the order in CreateScreenFormats
             // matters.
-            Resize((int)screenFormats[resSwitcherFrmSettings.Current].X, (int)screenFormats[resSwitcherFrmSettings.Current].Y, resSwitcherFrmSettings.Current == 2, (float)sclmlt);
+            Resize((int)screenFormats[resSwitcherFrmSettings.Current].X, (int)screenFormats[resSwitcherFrmSettings.Current].Y, resSwitcherFrmSettings.Current == 2, (float)uiScale);
         }
 
         public void CreateScreenFormats()

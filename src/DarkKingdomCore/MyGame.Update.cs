@@ -708,7 +708,7 @@ namespace DarkKingdomCore
                     shownCount++;
                 }
             }
-            for (int i = shownCount; i <= 5; i++)
+            for (int i = shownCount; i < lblsAbils.Length; i++)
             {
                 lblsAbils[i].Visible = false;
             }
@@ -806,7 +806,7 @@ namespace DarkKingdomCore
             }
             // Labels from the last filled one through index 5 are hidden, so text from an earlier
             // tooltip does not remain.
-            for (int b = i - 2; b <= 5; b++)
+            for (int b = i - 2; b < lblsAbils.Length; b++)
             {
                 lblsAbils[b].Visible = false;
             }

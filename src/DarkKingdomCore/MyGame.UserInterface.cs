@@ -122,7 +122,7 @@ namespace DarkKingdomCore
                 HideAnimation = new NumberAnimation(0, -1 * (int)Offsets.ProdPanelWidth, -1 * (int)Offsets.ProdPanelSpacing, (float value) => frmProduction.X = (int)value),
             });
             // Создание элементов панели производства.
-            for (int prod_btn_idx = 0; prod_btn_idx <= 6; prod_btn_idx++)
+            for (int prod_btn_idx = 0; prod_btn_idx < btnsProduction.Length; prod_btn_idx++)
             {
                 // Seven production slots, indices 0 through 6, each 50 units apart starting 5 from
                 // the left: slot 6 sits at x = 5 + 6 * 50 = 305, and its 45-wide button ends at
@@ -346,7 +346,7 @@ namespace DarkKingdomCore
             cBattleParameters = frmHelp.AddChild(new Container(0, 65, 250, 60, 0f, 0f, true));
             lblAttackBasicParams = cBattleParameters.AddChild(new Label("Тигр", 12, Color.Black, 20, 0, 0f, 0f, true));
             pctAttackBasicParams = cBattleParameters.AddChild(new Picture(new Appearance(sprites["small_icons"], (int)SmallIcons.Sword), 0, 0, 0, 0, 0f, 0f, true));
-            for (int idx_bp = 0; idx_bp <= 2; idx_bp++)
+            for (int idx_bp = 0; idx_bp < lblsBasicParams.Length; idx_bp++)
             {
                 // The three stats are laid out two per row: index 0 at (20, 22), index 1 at (120,
                 // 22), and index 2 at (20, 44), because idx % 2 picks the column and idx / 2 picks
@@ -358,7 +358,7 @@ namespace DarkKingdomCore
             }
             // All six ability labels start at the same y of 140; any spacing between them has to
             // be set later, where the tooltip is filled in.
-            for (int idx_abils = 0; idx_abils <= 5; idx_abils++)
+            for (int idx_abils = 0; idx_abils < lblsAbils.Length; idx_abils++)
                 lblsAbils[idx_abils] = frmHelp.AddChild(new LongLabel("Тигр", 10, Color.Black, 0, 140, 250, 0f, 0f, true));
             // Меню паузы.
             frmBattleMenu = MainContainer.AddChild(new Frame(0, 0, 270, 310, 0.5f, 0.5f, false)

@@ -606,7 +606,7 @@ namespace DarkKingdomCore
             // Seven slots, one per production button and number key. Ready units fill the first
             // slots and queued units follow them. For example, with 2 ready and 3 queued, slots
             // 0–1 are ready, slots 2–4 are queued, and slots 5–6 are hidden.
-            for (int i = 0; i <= 6; i++)
+            for (int i = 0; i < btnsProduction.Length; i++)
             {
                 Button btn = btnsProduction[i];
                 if (i < plrs[0].readyUnits.Count) //Готовы
