@@ -245,11 +245,11 @@ namespace DarkKingdomCore
                                 {
                                     // Every unit within two unit widths of the attacker, allies
                                     // included, takes 10 to 20 armor-ignoring damage.
-                                    foreach (Unit y in units)
+                                    foreach (Unit nearby in units)
                                     {
-                                        if (!y.AbsContains("Undead", "Machinery") && !y.parameters.isBuilding && Math.Abs(u.x - y.x) <= 2 * unitSize)
+                                        if (!nearby.AbsContains("Undead", "Machinery") && !nearby.parameters.isBuilding && Math.Abs(u.x - nearby.x) <= 2 * unitSize)
                                         {
-                                            Harm(y, rnd.Next(10, 21),true, EffectType.Bad);
+                                            Harm(nearby, rnd.Next(10, 21),true, EffectType.Bad);
                                         }
                                     }
                                 }

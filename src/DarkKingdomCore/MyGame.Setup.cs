@@ -205,13 +205,13 @@ namespace DarkKingdomCore
             {
                 // The copy keeps the caller's list intact while picked entries are removed to
                 // avoid duplicates.
-                List<string> rnded = new();
-                rnded.AddRange(bList);
-                while (bCnt > 0 && rnded.Count > 0)
+                List<string> pool = new();
+                pool.AddRange(bList);
+                while (bCnt > 0 && pool.Count > 0)
                 {
-                    int ind = rnd.Next(rnded.Count);
-                    tlist.Add(rnded[ind]);
-                    rnded.RemoveAt(ind);
+                    int ind = rnd.Next(pool.Count);
+                    tlist.Add(pool[ind]);
+                    pool.RemoveAt(ind);
                     bCnt--;
                 }
             }

@@ -730,7 +730,7 @@ namespace DarkKingdomCore
 
         private void AddToReadyUnits(Player plr, string unitName)
         {
-            string nm = unitName;
+            string readyName = unitName;
             if (unitPrms[unitName].AbsContains("Crowd"))
             {
                 // A Crowd unit is replaced by a random skeleton. Only Crowd2 at tier 2 can roll a
@@ -740,30 +740,30 @@ namespace DarkKingdomCore
                 {
                     if (rnd.NextDouble() < 0.5)
                     {
-                        nm = "Skeleton_archer";
+                        readyName = "Skeleton_archer";
                     }
                     else if (rnd.NextDouble() < 0.8)
                     {
-                        nm = "Skeleton_warrior";
+                        readyName = "Skeleton_warrior";
                     }
                     else
                     {
-                        nm = "Skeleton_knight";
+                        readyName = "Skeleton_knight";
                     }
                 }
                 else
                 {
                     if (rnd.NextDouble() < 0.5)
                     {
-                        nm = "Skeleton_archer";
+                        readyName = "Skeleton_archer";
                     }
                     else
                     {
-                        nm = "Skeleton_warrior";
+                        readyName = "Skeleton_warrior";
                     }
                 }
             }
-            plr.readyUnits.Add(nm);
+            plr.readyUnits.Add(readyName);
         }
         #endregion
         #region HomeMenu

@@ -650,16 +650,16 @@ namespace DarkKingdomCore
             {
                 (cUnits.Children[i] as Button).IsDisabled = !plrs[0].CheckForProduce(plrs[0].unitsList[i]);
             }
-            string nt;
+            string nextTier;
             // The tier-up button prices the next tier: Tier_2 while at tier 1, and Tier_3
             // otherwise. It is disabled when the cost can't be paid, when that tier is already
             // queued, or once tier 3 is reached.
             if (plrs[0].res.Tier == 1)
-                nt = "Tier_2";
+                nextTier = "Tier_2";
             else 
-                nt = "Tier_3";
+                nextTier = "Tier_3";
 
-            btnTierUpFrmResources.IsDisabled = !plrs[0].res.EnoughFor(unitPrms[nt].Cost)||plrs[0].prdQ.Contains(nt)|| plrs[0].res.Tier == 3;
+            btnTierUpFrmResources.IsDisabled = !plrs[0].res.EnoughFor(unitPrms[nextTier].Cost)||plrs[0].prdQ.Contains(nextTier)|| plrs[0].res.Tier == 3;
 
 
             for (int i = 0; i < plrs[0].spllsList.Count; i++)
