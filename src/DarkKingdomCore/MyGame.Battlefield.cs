@@ -66,10 +66,10 @@ namespace DarkKingdomCore
       SetPlayerAI(startAutofight);
 
       plrs[0].unitsList.Clear();
-      plrs[0].spllsList.Clear();
+      plrs[0].spellsList.Clear();
       plrs[0].bonusList.Clear();
       plrs[0].unitsList.AddRange(preGameUnits);
-      plrs[0].spllsList.AddRange(preGameSpells);
+      plrs[0].spellsList.AddRange(preGameSpells);
       plrs[0].bonusList.AddRange(preGameBonus);
 
       // Custom races pick from any units, while other races pick only from their own non-special

@@ -225,7 +225,7 @@ namespace DarkKingdomCore
         /// <param name="isTouch">Было ли касание</param>
         public void btnSpell_Clicked(Button btn, bool isTouch)
         {
-            // The button index doubles as the index into spllsList and spellsRchrg, so buttons
+            // The button index doubles as the index into spellsList and spellsRchrg, so buttons
             // must stay in the same order as the list.
             int ind = cSpells.Children.IndexOf(btn);
             // A spell is castable only when its recharge is exactly zero.
@@ -233,14 +233,14 @@ namespace DarkKingdomCore
             {
                 // Unit-targeted spells wait for a target click; every other target type is cast at
                 // once.
-                if (spells[plrs[0].spllsList[ind]].Target == Spell.TargetType.Unit)
+                if (spells[plrs[0].spellsList[ind]].Target == Spell.TargetType.Unit)
                 {
                     inSpellMode = true;
-                    spellName = plrs[0].spllsList[ind];
+                    spellName = plrs[0].spellsList[ind];
                 }
                 else
                 {
-                    DoGlobalSpells(plrs[0].spllsList[ind]);
+                    DoGlobalSpells(plrs[0].spellsList[ind]);
                 }
             }
         }
@@ -253,7 +253,7 @@ namespace DarkKingdomCore
         public void btnSpell_Focused(Button btn, bool isTouch)
         {
             int ind = cSpells.Children.IndexOf(btn);
-            Spell sp = spells[plrs[0].spllsList[ind]];
+            Spell sp = spells[plrs[0].spellsList[ind]];
             ShowMoreInfo(sp.Cost, true, new Point(), localize.GetString(sp.Name), localize.GetString(sp.School, sp.Cost.Tier), sp.Description);
         }
 
@@ -262,23 +262,23 @@ namespace DarkKingdomCore
         /// </summary>
         public void SetSpells()
         {
-            if (plrs[0].spllsList.Count > 0)
+            if (plrs[0].spellsList.Count > 0)
             {
                 cSpells.Children.Clear();
                 int hinterval = 0;
                 // A gap of 7 pixels is added each time the tier changes, so the list is expected
                 // to be sorted by tier for the gaps to group tiers.
-                int lasttier = spells[plrs[0].spllsList[0]].Cost.Tier;
-                for (int i = 0; i < plrs[0].spllsList.Count; i++)
+                int lasttier = spells[plrs[0].spellsList[0]].Cost.Tier;
+                for (int i = 0; i < plrs[0].spellsList.Count; i++)
                 {
-                    if (spells[plrs[0].spllsList[i]].Cost.Tier != lasttier)
+                    if (spells[plrs[0].spellsList[i]].Cost.Tier != lasttier)
                     {
                         hinterval += 7;
-                        lasttier = spells[plrs[0].spllsList[i]].Cost.Tier;
+                        lasttier = spells[plrs[0].spellsList[i]].Cost.Tier;
                     }
                     // numKeys[i] must have at least as many entries as the spell list.
                     Button btn = cSpells.AddChild(new Button(btnSpell_Clicked, btnSpell_Focused, numKeys[i], i * (60 + 10) + hinterval, 0, 60, 60, 0f, 0.5f, true));
-                    btn.AddChild<Picture>(new(new Appearance(sprites["spells_icons"], spells[plrs[0].spllsList[i]].Img), 0, 0, 60, 60));
+                    btn.AddChild<Picture>(new(new Appearance(sprites["spells_icons"], spells[plrs[0].spellsList[i]].Img), 0, 0, 60, 60));
                     btn.AddChild(new Progress(0, 0, 0, 0, 60, 60));
                     // Recharge entries are appended, not reset, so spellsRchrg must be cleared
                     // elsewhere before this call or indices will no longer match the buttons.
@@ -864,7 +864,7 @@ namespace DarkKingdomCore
             }
             spellsPreGame = SortSpellsLists(spellsPreGame);
             // Присоединяем начальные улучшения
-            plrs[0].spllsList = spellsPreGame;
+            plrs[0].spellsList = spellsPreGame;
             plrs[0].bonusList.Clear();
             plrs[1].bonusList.Clear();
             plrs[0].bonusList.AddRange(startBuildingsList);

@@ -615,7 +615,7 @@ namespace DarkKingdomCore
                     }
                     // Rerolls player 0's spell set from every known spell while keeping the same
                     // number of slots. updateSpells flags the spell buttons for a rebuild.
-                    plrs[0].spllsList = RandomizeSpells(plrs[0].spllsList.Count, allSpells);
+                    plrs[0].spellsList = RandomizeSpells(plrs[0].spellsList.Count, allSpells);
                     updateSpells = true;
                     break;
 
@@ -660,9 +660,9 @@ namespace DarkKingdomCore
             // Cost is deducted from player 0 only, so spells are assumed to be cast by the local
             // player.
             plrs[0].Resources = plrs[0].Resources - spells[name].Cost;
-            // The recharge slot is located by the spell's position in spllsList. A Jackpot that
+            // The recharge slot is located by the spell's position in spellsList. A Jackpot that
             // rolled itself out of the list has no slot left to recharge.
-            int slot = plrs[0].spllsList.IndexOf(name);
+            int slot = plrs[0].spellsList.IndexOf(name);
             if (slot > -1)
                 plrs[0].spellsRchrg[slot] = spells[name].Cost.Time;
 

@@ -183,14 +183,14 @@ namespace DarkKingdomCore
 
                 // Recharge counts down by one frame. The progress bar is refreshed only while the
                 // spell is still recharging.
-                for (int i = 0; i < plrs[0].spllsList.Count; i++)
+                for (int i = 0; i < plrs[0].spellsList.Count; i++)
                 {
                     if (plrs[0].spellsRchrg[i] > 0) //перезарядка способностей
                     {
                         plrs[0].spellsRchrg[i] -= 1;
                         if (plrs[0].spellsRchrg[i] > 0)
                         {
-                            ((Progress)((Button)cSpells.Children[i]).Children[1]).MaxValue = spells[plrs[0].spllsList[i]].Cost.Time;
+                            ((Progress)((Button)cSpells.Children[i]).Children[1]).MaxValue = spells[plrs[0].spellsList[i]].Cost.Time;
                             ((Progress)((Button)cSpells.Children[i]).Children[1]).CurrentValue = plrs[0].spellsRchrg[i];
                         }
                     }

@@ -662,9 +662,9 @@ namespace DarkKingdomCore
             btnTierUpFrmResources.IsDisabled = !plrs[0].res.EnoughFor(unitPrms[nextTier].Cost)||plrs[0].prdQ.Contains(nextTier)|| plrs[0].res.Tier == 3;
 
 
-            for (int i = 0; i < plrs[0].spllsList.Count; i++)
+            for (int i = 0; i < plrs[0].spellsList.Count; i++)
             {
-                (cSpells.Children[i] as Button).IsDisabled = !plrs[0].res.EnoughFor(spells[plrs[0].spllsList[i]].Cost);
+                (cSpells.Children[i] as Button).IsDisabled = !plrs[0].res.EnoughFor(spells[plrs[0].spellsList[i]].Cost);
             }
             
         }

@@ -25,7 +25,7 @@ namespace DarkKingdomCore
         public int resDelay = 450;
 
         public List<string> unitsList = new List<string>();
-        public List<string> spllsList = new List<string>();
+        public List<string> spellsList = new List<string>();
         public List<string> bonusList = new List<string>();
 
         public List<string> readyUnits = new List<string>();

@@ -178,7 +178,7 @@ namespace DarkKingdom.Tests
             foreach (var name in picks)
             {
                 var (tab, grid, list) = MyGame.unitPrms.ContainsKey(name) && MyGame.unitPrms[name].isStartBuilding ? ("Постройки", "cBuildingsPreGame", My.startBuildingsList)
-                    : MyGame.unitPrms.ContainsKey(name) ? ("Существа", "cUnitsPreGame", MyGame.plrs[0].unitsList) : ("Заклинания", "cSpellsPreGame", MyGame.plrs[0].spllsList);
+                    : MyGame.unitPrms.ContainsKey(name) ? ("Существа", "cUnitsPreGame", MyGame.plrs[0].unitsList) : ("Заклинания", "cSpellsPreGame", MyGame.plrs[0].spellsList);
                 Click(tab);
                 Click(Field<Grid>(grid).Children[list.IndexOf(name)]);
             }

@@ -159,7 +159,7 @@ namespace DarkKingdom.Tests
             p.res = new TimeCost(1000, 30, 3, 0);
             h.Click("Заклинания");
             var buttons = h.Field<Container>("cSpells").Children;
-            int rain = p.spllsList.IndexOf("Arrowrain"), arrow = p.spllsList.IndexOf("Magic_arrow");
+            int rain = p.spellsList.IndexOf("Arrowrain"), arrow = p.spellsList.IndexOf("Magic_arrow");
 
             h.Click(buttons[rain]);
             Assert.Equal(920, p.res.Money);

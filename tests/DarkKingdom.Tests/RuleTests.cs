@@ -259,12 +259,12 @@ namespace DarkKingdom.Tests
             h.Fight(1, 2, 1, "Jackpot", "Heal", "Haste");
             var p = MyGame.plrs[0];
             h.Click("Заклинания");
-            h.Click(h.Field<Container>("cSpells").Children[p.spllsList.IndexOf("Jackpot")]);
+            h.Click(h.Field<Container>("cSpells").Children[p.spellsList.IndexOf("Jackpot")]);
             h.Tick();
             int recharges = p.spellsRchrg.Count;
             h.Tick(5);
             Assert.Equal(recharges, p.spellsRchrg.Count);
-            Assert.Equal(3, p.spllsList.Count);
+            Assert.Equal(3, p.spellsList.Count);
             Assert.Equal(3, h.Field<Container>("cSpells").Children.Count);
             Assert.Equal(450, p.res.Money);
         });
