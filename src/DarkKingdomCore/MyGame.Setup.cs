@@ -423,7 +423,7 @@ namespace DarkKingdomCore
             {
                 if (!u.special)
                 {
-                    AllUntsList.Add(u.Name);
+                    AllUnitsList.Add(u.Name);
                 }
             }
             Dictionary<string, int> racescost = new();
@@ -438,7 +438,7 @@ namespace DarkKingdomCore
             // Sort key: money cost, minus 500 for support units, plus 1000 per tier, plus the race
             // offset. Example: a tier-2 support unit costing 300 in the second race scores 300 −
             // 500 + 2000 + 4000 = 5800.
-            AllUntsList = AllUntsList.OrderBy(unit => unitPrms[unit].Cost.Money + (unitPrms[unit].support ? -500 : 0) + unitPrms[unit].Cost.Tier * 1000 + racescost[unitPrms[unit].Race]).ToList();
+            AllUnitsList = AllUnitsList.OrderBy(unit => unitPrms[unit].Cost.Money + (unitPrms[unit].support ? -500 : 0) + unitPrms[unit].Cost.Tier * 1000 + racescost[unitPrms[unit].Race]).ToList();
             CreateInterface();
             // Объявляем массив экранов карусели в меню
             menuCarousel = new() { frmBattle, frmProfile };
@@ -560,9 +560,9 @@ namespace DarkKingdomCore
                 }
             }
             lblsfrmProfile[2].Text = string.Format("Побед: {0}", matches);
-            // The percentage is shown unrounded; AllUntsList must be non-empty or the division
+            // The percentage is shown unrounded; AllUnitsList must be non-empty or the division
             // yields infinity or NaN.
-            lblsfrmProfile[3].Text = string.Format("Открыто {0}% существ", (double)(100 * ProfileManager.Instance.All[curProfile].units.Count) / AllUntsList.Count);
+            lblsfrmProfile[3].Text = string.Format("Открыто {0}% существ", (double)(100 * ProfileManager.Instance.All[curProfile].units.Count) / AllUnitsList.Count);
             int achunl = 0;
             foreach (string item in ProfileManager.Instance.All[curProfile].achivs.Keys)
             {

@@ -32,7 +32,7 @@ namespace DarkKingdomCore
                         List<string> listU1T = new List<string>();
                         int amnt = 4;
                         int tier1=1;
-                        foreach(string unt in AllUntsList)
+                        foreach(string unt in AllUnitsList)
                         {
                             if(unitPrms[unt].Cost.Tier == tier1 && !unitPrms[unt].isHeroic && !ProfileManager.Instance.All[curProfile].units.Contains(unt) && !unlockedUnits.Contains(unt))
                             {
@@ -74,7 +74,7 @@ namespace DarkKingdomCore
                         List<string> listU2T = new List<string>();
                         int ami = 2;
                         int tier2 = 2;
-                        foreach (string unt in AllUntsList)
+                        foreach (string unt in AllUnitsList)
                         {
                             if (unitPrms[unt].Cost.Tier == tier2 && !unitPrms[unt].isHeroic && !ProfileManager.Instance.All[curProfile].units.Contains(unt) && !unlockedUnits.Contains(unt))
                             {
@@ -108,7 +108,7 @@ namespace DarkKingdomCore
                     case "Buster3T":
                         List<string> listU3T = new List<string>();
                         int tier3 = 3;
-                        foreach (string unt in AllUntsList)
+                        foreach (string unt in AllUnitsList)
                         {
                             if (unitPrms[unt].Cost.Tier == tier3 && !unitPrms[unt].isHeroic && !ProfileManager.Instance.All[curProfile].units.Contains(unt) && !unlockedUnits.Contains(unt))
                             {
@@ -129,7 +129,7 @@ namespace DarkKingdomCore
                     
                     case "Herobuster":
                         List<string> listHeroes = new List<string>();
-                        foreach (string unt in AllUntsList)
+                        foreach (string unt in AllUnitsList)
                         {
                             // Heroic units of any tier are eligible here. Tier is not checked.
                             if (unitPrms[unt].isHeroic && !ProfileManager.Instance.All[curProfile].units.Contains(unt) && !unlockedUnits.Contains(unt))

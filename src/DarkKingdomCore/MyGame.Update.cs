@@ -1013,7 +1013,7 @@ namespace DarkKingdomCore
                     case "Buster1T":
                         List<string> canBuy1 = new List<string>();
                         int cTier = 1;
-                        foreach (string unit in AllUntsList)
+                        foreach (string unit in AllUnitsList)
                         {
                             if (unitPrms[unit].Cost.Tier == cTier && !unitPrms[unit].isHeroic && !ProfileManager.Instance.All[curProfile].units.Contains(unit))
                             {
@@ -1028,7 +1028,7 @@ namespace DarkKingdomCore
                     case "Buster2T":
                         List<string> canBuy2 = new List<string>();
                         cTier = 2;
-                        foreach (string unit in AllUntsList)
+                        foreach (string unit in AllUnitsList)
                         {
                             if (unitPrms[unit].Cost.Tier == cTier && !unitPrms[unit].isHeroic && !ProfileManager.Instance.All[curProfile].units.Contains(unit))
                             {
@@ -1043,7 +1043,7 @@ namespace DarkKingdomCore
                     case "Buster3T":
                         List<string> canBuy3 = new List<string>();
                         cTier = 3;
-                        foreach (string unit in AllUntsList)
+                        foreach (string unit in AllUnitsList)
                         {
                             if (unitPrms[unit].Cost.Tier == cTier && !unitPrms[unit].isHeroic && !ProfileManager.Instance.All[curProfile].units.Contains(unit))
                             {
@@ -1057,7 +1057,7 @@ namespace DarkKingdomCore
                         break;
                     case "Herobuster":
                         List<string> canBuy4 = new List<string>();
-                        foreach (string unit in AllUntsList)
+                        foreach (string unit in AllUnitsList)
                         {
                             if (unitPrms[unit].isHeroic && !ProfileManager.Instance.All[curProfile].units.Contains(unit))
                             {

@@ -302,7 +302,7 @@ namespace DarkKingdomCore
         Color moneyClr = Color.Chocolate;
         Color deathClr = Color.RoyalBlue;
 
-        List<string> AllUntsList = new List<string>();
+        List<string> AllUnitsList = new List<string>();
         Dictionary<string, Achievement> achivs = new Dictionary<string, Achievement>();
         Dictionary<string, Purchase> purchases = new Dictionary<string, Purchase>();
         
