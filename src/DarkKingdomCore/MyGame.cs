@@ -110,13 +110,13 @@ namespace DarkKingdomCore
 
         public async Task ReadFonts(ContentManager content)
         {
-            var fs = await LoadJSON<string[]>("fonts.json");
+            var fontNames = await LoadJSON<string[]>("fonts.json");
            
             // Each font name carries its size after a three-character prefix, which is parsed into
             // the int of the tuple. A name shorter than four characters, or with a non-numeric
             // tail, makes int.Parse throw and stops loading.
-            foreach (var ff in fs)
-                Fonts.Add((int.Parse(ff.Substring(3,ff.Length-3)), content.Load<SpriteFont>("Fonts/" + ff)));
+            foreach (var fontName in fontNames)
+                Fonts.Add((int.Parse(fontName.Substring(3,fontName.Length-3)), content.Load<SpriteFont>("Fonts/" + fontName)));
         }
 
         public async Task ReadSprites(ContentManager content)

@@ -139,12 +139,12 @@ namespace DarkKingdomCore
             }
         }
 
-        public void AITick(MyGame mc)
+        public void AITick(MyGame myGame)
         {
 			// At 15 Death and tiers 1 or 2, the AI only saves for the next tier. It queues no
 			// units until it has 150 money.
-			if (res.Death >= 15 && res.Tier == 1) { if (res.Money >= 150) { mc.TryAddToQueueUnit(this, "Tier_2"); return; } }
-            else if (res.Death >= 15 && res.Tier == 2) { if (res.Money >= 150) { mc.TryAddToQueueUnit(this, "Tier_3"); return; } }
+			if (res.Death >= 15 && res.Tier == 1) { if (res.Money >= 150) { myGame.TryAddToQueueUnit(this, "Tier_2"); return; } }
+            else if (res.Death >= 15 && res.Tier == 2) { if (res.Money >= 150) { myGame.TryAddToQueueUnit(this, "Tier_3"); return; } }
 
             else if (unitCount < 13 && prdQ.Count < 2) {
                 // With no units and no defence streak, support units are never chosen.
@@ -160,14 +160,14 @@ namespace DarkKingdomCore
                 foreach (string p in unitsList) { if (MyGame.unitPrms[p].support == prodsupport) { if (CheckForProduce(p)) { products.Add(p); } } }
                 if (products.Count > 0)
                 {
-                    mc.TryAddToQueueUnit(this, products[MyGame.rnd.Next(0, products.Count)]);
+                    myGame.TryAddToQueueUnit(this, products[MyGame.rnd.Next(0, products.Count)]);
                     return;
                 }
                 else 
                     if (unitsList.Count > 0)
                 {
                     // Fallback picks any listed unit, skipping the CheckForProduce filter.
-                    mc.TryAddToQueueUnit(this, unitsList[MyGame.rnd.Next(0, unitsList.Count)]);
+                    myGame.TryAddToQueueUnit(this, unitsList[MyGame.rnd.Next(0, unitsList.Count)]);
                     return;
                 }
             }
