@@ -17,13 +17,6 @@ namespace DarkKingdomCore
             // The help form is hidden at the start of every frame. It stays visible only if a
             // hover, a selected unit or another call shows it again during this frame.
             frmHelp.Visible = false;
-            if (frmProduction.Visible)
-            {
-                foreach (Button btn in btnsProduction)
-                {
-                    btn.Children[2].Visible = false;
-                }
-            }
             MouseState mstate = Mouse.GetState();
             // A click fires on the release edge, comparing against the previous frame's state.
             // That is why oldMouseState is updated right after the check.
@@ -32,6 +25,13 @@ namespace DarkKingdomCore
                 MouseClicked(new Vector2(mstate.Position.X, mstate.Position.Y), false);
             }
             oldMouseState = mstate;
+            if (frmProduction.Visible)
+            {
+                foreach (Button btn in btnsProduction)
+                {
+                    btn.Children[2].Visible = false;
+                }
+            }
 
             // At most one gesture is read per frame, and only taps count as clicks.
             if (TouchPanel.IsGestureAvailable)
